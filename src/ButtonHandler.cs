@@ -7,8 +7,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using RSG;
 
 public class ButtonHandler : MonoBehaviour

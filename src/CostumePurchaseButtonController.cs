@@ -6,7 +6,6 @@
  */
 using System.Linq;
 using EvmeLor;
-using EvmeLor.Interfaces;
 using EvmeLor.Store;
 using UnityEngine;
 using UnityEngine.UI;

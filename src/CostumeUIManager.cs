@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using CsvHelper;
-using CsvHelper.Configuration;
 using RSG;
 using EvmeLor;
 using EvmeLor.State;
@@ -265,7 +263,7 @@ public class CostumeUIManager : MonoBehaviour
             var eventParams = new Dictionary<string, object>();
             eventParams["costume_selected"] = _currentCostume.Type;
             
-            AnalyticsLogger.LogEvent("Choose Costume", eventParams: eventParams);
+            AnalyticsLogger.LogEvent("Choose Costume", parameters: eventParams);
 
             GameLoop.player.ChangeCostume(_currentCostume);
            

@@ -10,6 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using EvmeLor;
 using UnityEngine;
+using Logger = EvmeLor.Logger;
 
 public class NotificationManager : MonoBehaviour, INotifications
 {

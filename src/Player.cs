@@ -805,7 +805,7 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 				yield return 0;
 			}
 
-			UIManager.EnablePowerups(true);
+			StartCoroutine(UIManager.EnablePowerups(true));
 			animator.Play("Idle");
 			GetComponent<SpriteRenderer>().material.SetColor("_Key", Color.magenta);
 
@@ -835,7 +835,7 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 		bool burpPlayed = false;
 		bool splatterPlayed = false;
 
-		UIManager.EnablePowerups(true);
+		StartCoroutine(UIManager.EnablePowerups(true));
 		// Powerups are re-enabled during the buffer zone, so a new one can interrupt the exit.
 		canBecomeInvincible = true;
 
@@ -913,7 +913,7 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 		if(!isInvincible)
 		{
 			GetComponent<Animator>().Play("Idle");
-			UIManager.EnablePowerups(true);
+			StartCoroutine(UIManager.EnablePowerups(true));
 		}
 	}
 }

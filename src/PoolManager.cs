@@ -195,7 +195,7 @@ public class PoolManager : MonoBehaviour
 	public static float GetNextDropTime()
 	{
 		float time = -1;
-		float posScore = GameLoop.CurrentScore;
+		float posScore = (float)GameLoop.CurrentScore;
 		float difficulty = instance.baseDifficulty.Evaluate(posScore);
         
         // Insanity

@@ -4,9 +4,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 
-using RedBlueGames.Tools.TextTyper;
 
-using LightSide;
 using Logger = EvmeLor.Logger;
 
 #pragma warning disable 414
@@ -286,6 +284,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
                 if (id.ToUpper().Contains("COINPKG"))
                 {
+                    new EvmeLor.Store.IAPManager().BuyProductID(id.ToLower()).Then(() => StartCoroutine(DisplayGoodPurchase(true, item))).Catch(e => StartCoroutine(DisplayGoodPurchase(false, item)));
                 }
                 else
                 {

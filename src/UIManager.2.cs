@@ -302,7 +302,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
             return animator.isActiveAndEnabled && animator.GetCurrentAnimatorStateInfo(0).IsName("Out");
         })).Then(() =>
         {
-            return PlayAudio("Sounds/UI/PanelSwoosh", 0.3f);
+            return PlayAudio("Sounds/UI/PanelSwoosh", 0.3f, 1f);
         }).Then(() => promiseTimer.WaitUntil((timeData) =>
         {
             return animator.isActiveAndEnabled && animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f;

@@ -10,7 +10,6 @@ using EvmeLor.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Logger = EvmeLor.Logger;
 

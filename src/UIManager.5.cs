@@ -563,7 +563,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
         if (isActivating) {
             // Analytics
-            if(GameLoop.phasePrevious == GamePhase.MainMenu)
+            if(GameLoop.phasePrevious == GamePhase.Menu)
                 AnalyticsLogger.LogEvent("Menu To Costumes");
             else
                 AnalyticsLogger.LogEvent("Rewards To Costumes");

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
-using TeldaZo.Economy;
-using TeldaZo.Extensions;
 using DG.Tweening;
 using EvmeLor;
 using EvmeLor.UI.Animation;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

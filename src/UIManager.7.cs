@@ -1,5 +1,4 @@
 using DG.Tweening;
-using CsvHelper;
 using RSG;
 using EvmeLor;
 using System;
@@ -10,8 +9,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGood, IVisitStore
@@ -114,11 +111,11 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
         if (isActivating)
         {
-            yield return Instance.StartCoroutine(AnimatePanel(panel, "In"));
+            yield return ((MonoBehaviour)Instance).StartCoroutine(AnimatePanel(panel, "In"));
         }
         else
         {
-            yield return Instance.StartCoroutine(AnimatePanel(panel, "Out"));
+            yield return ((MonoBehaviour)Instance).StartCoroutine(AnimatePanel(panel, "Out"));
         }
     }
 
@@ -297,7 +294,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         {
             panel.gameObject.SetActive(true);
             panel.Play("In", 0, 0f);
-            yield return Instance.StartCoroutine(CountSessionCurrency());
+            yield return ((MonoBehaviour)Instance).StartCoroutine(CountSessionCurrency());
         }
         else
         {
@@ -473,7 +470,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         {
             case GamePhase.Play:
             case GamePhase.Results:
-                UIManager.Instance.StartCoroutine(PulseCurrencyIcon());
+                ((MonoBehaviour)UIManager.Instance).StartCoroutine(PulseCurrencyIcon());
                 break;
             default:
                 break;
@@ -687,7 +684,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
         // The counting coroutines run inside the clip, so if counting takes longer, the following
         // frame waits are already met.
-        yield return Instance.StartCoroutine(CountWaveCurrency());
+        yield return ((MonoBehaviour)Instance).StartCoroutine(CountWaveCurrency());
 
         while (panel.GetCurrentAnimatorStateInfo(0).normalizedTime < ((83f / totalFrames) * 1f))
         {
@@ -695,7 +692,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         }
         panel.transform.Find("Text/Complete").GetComponent<TextMeshProUGUI>().text = "BONUS!";
 
-        yield return Instance.StartCoroutine(CountWaveReward());
+        yield return ((MonoBehaviour)Instance).StartCoroutine(CountWaveReward());
 
         while (panel.GetCurrentAnimatorStateInfo(0).normalizedTime < ((134f / totalFrames) * 1f))
         {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DG.Tweening.Core;
 using RSG;
 
 public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGood, IVisitStore {

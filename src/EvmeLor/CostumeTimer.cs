@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using EvmeLor;
-using EvmeLor.Progress;
 using EvmeLor.UI;
 
 namespace EvmeLor {

@@ -6,8 +6,6 @@
  * static constructor builds the share status text once, as three lines joined by newlines.
  */
 using UnityEngine;
-using Security;
-using Assets.Scripts.Systems.Stores;
 
 namespace EvmeLor
 {
@@ -55,11 +53,22 @@ namespace EvmeLor
         public static void PostScore(double lastScore, int wave, long currentPlayerLevel)
         {
             Logger.Log("PostScore");
+            // Times go up in milliseconds.
+            Social.ReportScore((long)(lastScore * 1000), LeaderboardConstants.HIGH_SCORE, OnReported);
+            Social.ReportScore(wave, LeaderboardConstants.HIGHEST_WAVE, OnReported);
+            Social.ReportScore(currentPlayerLevel, LeaderboardConstants.HIGHEST_LEVEL, OnReported);
         }
 
         public static void PostCoins(uint lastCoins, ulong allTimeCoins)
         {
             Logger.Log("PostCoins");
+            Social.ReportScore(lastCoins, LeaderboardConstants.MOST_COINS_IN_MATCH, OnReported);
+            Social.ReportScore((long)allTimeCoins, LeaderboardConstants.MOST_COINS_ALL_TIME, OnReported);
+        }
+
+        private static void OnReported(bool success)
+        {
+            Logger.Log("SocialManager report succeeded: " + success);
         }
 
         #endregion
@@ -68,6 +77,7 @@ namespace EvmeLor
 
         public static void ReportProgress(string nativeAchievementId, double percentComplete)
         {
+            Social.ReportProgress(nativeAchievementId, percentComplete, OnReported);
         }
 
         #endregion
@@ -91,6 +101,27 @@ namespace EvmeLor
             }
         }
 
+        // Raised from Start rather than Awake: the achievements subscribe in GameLoop.Start,
+        // which has to run before this one for them to hear the app open and the sign-in.
+        void Start()
+        {
+            if (OpenApp != null)
+                OpenApp();
+            Social.localUser.Authenticate(this.OnAuthenticated);
+        }
+
+        private void OnAuthenticated(bool success)
+        {
+            isSocialRunning = success;
+            ResponseState = success ? SocialState.Succeeded : SocialState.Failed;
+            if (success)
+                LastAuthenticatedAt = System.DateTime.Now;
+            if (Authenticate != null)
+                Authenticate(success);
+            if (success && UseGameService != null)
+                UseGameService();
+        }
+
         #region Activation
 
         void OnApplicationPause(bool isPaused)
@@ -99,7 +130,11 @@ namespace EvmeLor
             // re-activates the SDK.
             Screen.orientation = ScreenOrientation.LandscapeLeft;
             if (!isPaused)
+            {
                 ActivateFacebookApp();
+                if (OpenApp != null)
+                    OpenApp();
+            }
         }
 
         private void ActivateFacebookApp()

@@ -1,5 +1,4 @@
 using System;
-using CsvHelper;
 using UnityEngine;
 
 namespace EvmeLor.Achievements

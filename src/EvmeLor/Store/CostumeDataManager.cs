@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using EvmeLor.Data;
-using EvmeLor.Utils;
 
 namespace EvmeLor.Store
 {

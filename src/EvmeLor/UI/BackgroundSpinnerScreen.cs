@@ -64,7 +64,7 @@ namespace EvmeLor.UI
         public GameObject OverlayBackground { get { return SpinnerScreenPrefab.transform.Find("OverlayBackground").gameObject; } }
         public GameObject SplatterParent { get { return OverlayBackground.transform.Find("SplatterParent").gameObject; } }
 
-        private PromiseTimer promiseTimer { get { return UI.UIManager.Instance.promiseTimer; } }
+        private PromiseTimer promiseTimer { get { return UIManager.Instance.promiseTimer; } }
 
         public IPromise Show()
         {

@@ -29,7 +29,22 @@ namespace EvmeLor.Upsell
 			_background = new BackgroundSpinnerScreen (_camera, false);
 
 			_background.Show ();
-			return Promise.Resolved ();
+			var result = new Promise ();
+			StartTimeoutTimer ().Catch (e => Lose (result, e));
+			var purchase = new Store.IAPManager ().BuyProductID (_good.Type.ToString ().ToLower ());
+			purchase.Catch (e => { if (_isStillRacing) Lose (result, new TransactionFailedException ()); });
+			purchase.Then (() => OnPurchaseComplete (_good)).Then (() => { if (result.CurState == PromiseState.Pending) result.Resolve (); });
+			return result;
+		}
+
+		/// <summary>
+		/// Ends the race as lost: hides the spinner, then rejects. A purchase completing later still
+		/// credits the coins.
+		/// </summary>
+		private void Lose (Promise result, Exception exception)
+		{
+			_isStillRacing = false;
+			_background.Hide ().Then (() => result.Reject (exception));
 		}
 
 		public IPromise StartTimeoutTimer()

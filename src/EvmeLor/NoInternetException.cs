@@ -1,0 +1,11 @@
+using System;
+
+namespace EvmeLor
+{
+	/// <summary>
+	/// The device is offline.
+	/// </summary>
+	public class NoInternetException : Exception
+	{
+	}
+}

@@ -1,0 +1,40 @@
+/// <summary>
+/// Identifies every good: coin packs, power-up packs and costumes. Names stay upper case, and
+/// power-up tiers keep their numbers (candy 200 + tier, umbrella 300 + tier).
+/// </summary>
+public enum GoodType
+{
+	None = 0,
+
+	COINPKG00 = 100,
+	COINPKG01,
+	COINPKG02,
+	COINPKG03,
+	COINPKG04,
+	COINPKG05,
+
+	INVINCIBILITY00 = 200,
+	INVINCIBILITY01,
+	INVINCIBILITY02,
+
+	SHIELD00 = 300,
+	SHIELD01,
+	SHIELD02,
+
+	GIBLETCLASSIC = 400,
+	DEALWITHITCOST,
+	TRUMPCARDCOST,
+	HOCKEYCOST,
+	HIPSTERCOST,
+	MONARCHCOST,
+	TREETOPPERCOST,
+	THEDECEIVERCOST,
+	NOSEITALLCOST,
+	NERDCOST,
+	FLOATERCOST,
+	BALLERINACOST,
+	NOTAHEROCOST,
+	THECOUNTCOST,
+	HUKILAUCOST,
+	VIKINGCOST
+}

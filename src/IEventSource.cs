@@ -1,0 +1,6 @@
+/// <summary>
+/// An object whose events feed the achievements.
+/// </summary>
+public interface IEventSource
+{
+}

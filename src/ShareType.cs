@@ -1,0 +1,11 @@
+/// <summary>
+/// Where a share went.
+/// </summary>
+public enum ShareType
+{
+	None,
+	Facebook,
+	Twitter,
+	Instagram,
+	Other
+}

@@ -1,0 +1,162 @@
+// Stand-in for Unity's Component, Behaviour, MonoBehaviour and Transform.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+		public GameObject gameObject { get => go; internal set => go = value; }
+		public Transform transform => go?.transform;
+		public override string name { get => go?.name; set { if (go != null) go.name = value; } }
+		public string tag { get => go.tag; set => go.tag = value; }
+		public bool CompareTag(string tag) => go.tag == tag;
+
+		/// <summary>Called on a copy made by Instantiate after its fields were copied from <paramref name="original"/>.</summary>
+		protected internal virtual void OnInstantiated(Component original) { }
+
+		public T GetComponent<T>() => go.GetComponent<T>();
+		public Component GetComponent(Type type) => go.GetComponent(type);
+		public T[] GetComponents<T>() => go.GetComponents<T>();
+		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
+		public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
+		public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
+		public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool enabledFlag = true, awoken, live, started;
+		public bool enabled
+		{
+			get => enabledFlag;
+			set { if (enabledFlag == value) return; enabledFlag = value; EngineLoop.RefreshBehaviour(this); }
+		}
+		public bool isActiveAndEnabled => enabledFlag && go != null && go.Running;
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine, null);
+		public Coroutine StartCoroutine(string methodName, object value = null)
+		{
+			var routine = EngineLoop.Send(this, methodName, value) as IEnumerator;
+			return routine == null ? null : EngineLoop.StartCoroutine(this, routine, methodName);
+		}
+		public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.routine == routine);
+		public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
+		public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
+		public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
+
+		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+		public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
+		public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
+		public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+		public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+		public static void print(object message) => Debug.Log(message);
+	}
+
+	public class Transform : Component, IEnumerable
+	{
+		internal readonly List<Transform> children = new List<Transform>();
+		Transform parentT;
+		Vector3 localPos, localScl = Vector3.one;
+		Quaternion localRot = Quaternion.identity;
+
+		internal void CopyPlacement(Transform old)
+		{
+			localPos = old.localPos; localRot = old.localRot; localScl = old.localScl;
+			parentT = old.parentT;
+			if (parentT != null) parentT.children[parentT.children.IndexOf(old)] = this;
+			children.AddRange(old.children);
+			foreach (var c in children) c.parentT = this;
+			old.children.Clear();
+		}
+
+		public Transform parent { get => parentT; set => SetParent(value, true); }
+		public void SetParent(Transform p, bool worldPositionStays = true)
+		{
+			if (p == parentT) return;
+			for (var t = p; t != null; t = t.parentT) if (t == this) { Debug.LogError("Cannot parent a transform under itself."); return; }
+			Vector3 wp = position, ws = lossyScale;
+			Quaternion wr = rotation;
+			parentT?.children.Remove(this);
+			parentT = p;
+			p?.children.Add(this);
+			if (worldPositionStays)
+			{
+				position = wp; rotation = wr;
+				var ps = p == null ? Vector3.one : p.lossyScale;
+				localScl = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+			}
+			EngineLoop.Refresh(go);
+		}
+		static float Div(float a, float b) => b == 0f ? 0f : a / b;
+
+		public Vector3 localPosition { get => localPos; set => localPos = value; }
+		public Quaternion localRotation { get => localRot; set => localRot = value; }
+		public Vector3 localScale { get => localScl; set => localScl = value; }
+		public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
+		public Vector3 position
+		{
+			get => parentT == null ? localPos : parentT.TransformPoint(localPos);
+			set => localPos = parentT == null ? value : parentT.InverseTransformPoint(value);
+		}
+		public Quaternion rotation
+		{
+			get => parentT == null ? localRot : parentT.rotation * localRot;
+			set => localRot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
+		}
+		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+		public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
+		public Vector3 right => rotation * Vector3.right;
+		public Vector3 up => rotation * Vector3.up;
+		public Vector3 forward => rotation * Vector3.forward;
+
+		public Vector3 TransformPoint(Vector3 p)
+		{
+			var local = localPos + localRot * Vector3.Scale(localScl, p);
+			return parentT == null ? local : parentT.TransformPoint(local);
+		}
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			if (parentT != null) p = parentT.InverseTransformPoint(p);
+			var v = Quaternion.Inverse(localRot) * (p - localPos);
+			return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
+		}
+		public void Translate(Vector3 translation) => position += rotation * translation;
+		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+
+		public int childCount => children.Count;
+		public Transform GetChild(int index) => children[index];
+		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
+		public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
+		public void SetSiblingIndex(int index)
+		{
+			if (parentT == null) return;
+			parentT.children.Remove(this);
+			parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
+		}
+		public void SetAsFirstSibling() => SetSiblingIndex(0);
+		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
+
+		public Transform Find(string path)
+		{
+			var t = this;
+			foreach (var part in path.Split('/'))
+			{
+				Transform next = null;
+				foreach (var c in t.children) if (c.name == part) { next = c; break; }
+				if ((t = next) == null) return null;
+			}
+			return t;
+		}
+		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+	}
+}

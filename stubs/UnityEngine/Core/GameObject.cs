@@ -1,0 +1,168 @@
+// Stand-in for Unity's GameObject: name, layer, tag, active flag, components, path lookup.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class GameObject : Object
+	{
+		internal readonly List<Component> components = new List<Component>();
+		internal bool activeFlag = true;
+		internal bool assetRoot;  // a Resources placeholder: never part of the scene
+		internal bool dying;
+		Transform xform;
+
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name, params Type[] components)
+		{
+			this.name = name;
+			xform = new Transform();
+			Attach(xform);
+			EngineLoop.Register(this);
+			foreach (var t in components) AddComponent(t);
+		}
+		internal static GameObject CreateAsset(string name)
+		{
+			EngineLoop.suspend++;
+			try { return new GameObject(name) { assetRoot = true }; }
+			finally { EngineLoop.suspend--; }
+		}
+
+		public Transform transform => xform;
+		public GameObject gameObject => this;
+		public int layer { get; set; }
+		public string tag { get; set; } = "Untagged";
+		public bool activeSelf => activeFlag;
+		public bool activeInHierarchy => activeFlag && !dying && (xform.parent == null || xform.parent.gameObject.activeInHierarchy);
+		internal bool InScene => !xform.root.gameObject.assetRoot;
+		internal bool Running => activeInHierarchy && InScene && !destroyed;
+		public bool CompareTag(string tag) => this.tag == tag;
+
+		public void SetActive(bool value)
+		{
+			if (activeFlag == value) return;
+			activeFlag = value;
+			EngineLoop.Refresh(this);
+		}
+
+		void Attach(Component c)
+		{
+			c.gameObject = this;
+			components.Add(c);
+		}
+
+		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+		public Component AddComponent(Type type) => AddComponentCore(type, true);
+
+		internal Component AddComponentCore(Type type, bool required)
+		{
+			if (required)
+				foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+					foreach (var t in rc.types)
+						if (t != null && GetComponent(t) == null) AddComponentCore(t, true);
+			var c = (Component)Activator.CreateInstance(type, true);
+			if (c is Transform nt)
+			{
+				var old = xform;
+				nt.gameObject = this;
+				nt.CopyPlacement(old);
+				components[components.IndexOf(old)] = nt;
+				xform = nt;
+				old.destroyed = true;
+				return nt;
+			}
+			Attach(c);
+			if (c is Behaviour b) EngineLoop.AddBehaviour(b);
+			return c;
+		}
+
+		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+		public Component GetComponent(Type type)
+		{
+			foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+			return null;
+		}
+		public T[] GetComponents<T>() => Collect<T>(false, true, false);
+		public T GetComponentInChildren<T>(bool includeInactive = false) { var a = Collect<T>(true, includeInactive, true); return a.Length > 0 ? a[0] : default; }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Collect<T>(true, includeInactive, false);
+		public Component GetComponentInChildren(Type type, bool includeInactive = false)
+		{
+			var list = new List<Component>();
+			CollectInto(list, type, true, includeInactive, true);
+			return list.Count > 0 ? list[0] : null;
+		}
+		public T GetComponentInParent<T>(bool includeInactive = false)
+		{
+			for (var t = xform; t != null; t = t.parent)
+				if (includeInactive || t.gameObject.activeInHierarchy)
+				{
+					var c = t.gameObject.GetComponent(typeof(T));
+					if (c != null) return (T)(object)c;
+				}
+			return default;
+		}
+		public T[] GetComponentsInParent<T>(bool includeInactive = false)
+		{
+			var list = new List<T>();
+			for (var t = xform; t != null; t = t.parent)
+				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+			return list.ToArray();
+		}
+
+		T[] Collect<T>(bool children, bool includeInactive, bool first)
+		{
+			var list = new List<Component>();
+			CollectInto(list, typeof(T), children, includeInactive, first);
+			return list.ConvertAll(c => (T)(object)c).ToArray();
+		}
+		void CollectInto(List<Component> list, Type type, bool children, bool includeInactive, bool first)
+		{
+			if (!includeInactive && !activeInHierarchy) return;
+			foreach (var c in components)
+				if (!c.destroyed && type.IsInstanceOfType(c)) { list.Add(c); if (first) return; }
+			if (children)
+				foreach (var child in xform.children)
+				{
+					child.gameObject.CollectInto(list, type, true, includeInactive, first);
+					if (first && list.Count > 0) return;
+				}
+		}
+
+		public void SendMessage(string methodName, object value = null)
+		{
+			if (!activeInHierarchy) return;
+			foreach (var c in components.ToArray())
+				if (c is MonoBehaviour mb && !c.destroyed) EngineLoop.Send(mb, methodName, value);
+		}
+
+		public static GameObject Find(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			bool rooted = name.StartsWith("/");
+			var parts = name.Trim('/').Split('/');
+			foreach (var go in EngineLoop.SceneObjects())
+			{
+				if (go.name != parts[parts.Length - 1] || !go.activeInHierarchy || !go.InScene) continue;
+				var t = go.xform;
+				int i = parts.Length - 2;
+				for (; i >= 0; i--)
+				{
+					t = t.parent;
+					if (t == null || t.name != parts[i]) break;
+				}
+				if (i < 0 && (!rooted || t.parent == null)) return go;
+			}
+			return null;
+		}
+		public static GameObject FindWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
+		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+		public static GameObject[] FindGameObjectsWithTag(string tag)
+		{
+			var list = new List<GameObject>();
+			foreach (var go in EngineLoop.SceneObjects())
+				if (go.tag == tag && go.activeInHierarchy && go.InScene) list.Add(go);
+			return list.ToArray();
+		}
+	}
+}

@@ -1,0 +1,200 @@
+// Stand-in for Unity's Object base class, Instantiate/Destroy and the serialization attributes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int nextId;
+		readonly int instanceId = ++nextId;
+		string objName = "";
+		internal bool destroyed;
+
+		public virtual string name { get => objName; set => objName = value; }
+		public int GetInstanceID() => instanceId;
+		public override string ToString() => $"{name} ({GetType().Name})";
+		public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
+		public override int GetHashCode() => instanceId;
+
+		static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+		public static bool operator ==(Object a, Object b)
+		{
+			bool an = IsNull(a), bn = IsNull(b);
+			return an || bn ? an && bn : ReferenceEquals(a, b);
+		}
+		public static bool operator !=(Object a, Object b) => !(a == b);
+		public static implicit operator bool(Object o) => !IsNull(o);
+
+		public static void Destroy(Object obj, float t = 0f)
+		{
+			if (!IsNull(obj)) EngineLoop.QueueDestroy(obj, Time.time + Mathf.Max(0f, t));
+		}
+		public static void DestroyImmediate(Object obj)
+		{
+			if (IsNull(obj)) return;
+			if (obj is GameObject go) EngineLoop.DestroyGameObject(go);
+			else if (obj is Component c) EngineLoop.DestroyComponent(c);
+			else obj.destroyed = true;
+		}
+		public static void DontDestroyOnLoad(Object target) { }
+
+		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
+		public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
+		public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			var found = new List<Object>();
+			foreach (var go in EngineLoop.SceneObjects())
+			{
+				if (!go.activeInHierarchy || !go.InScene) continue;
+				if (type.IsInstanceOfType(go)) found.Add(go);
+				foreach (var c in go.components) if (type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
+			}
+			return found.ToArray();
+		}
+
+		// ---- Instantiate ----
+		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, position, rotation);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
+		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
+		public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, position, rotation);
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, position, rotation);
+		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
+		public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) => Clone(original, parent, worldPositionStays, null, null);
+
+		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		{
+			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
+			if (srcGo == null)
+			{
+				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+				var m = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance) { [original] = copy };
+				CopyFields(original, copy, m);
+				copy.name = original.name + "(Clone)";
+				return copy;
+			}
+			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+			GameObject clone;
+			EngineLoop.suspend++;
+			try
+			{
+				clone = CloneTree(srcGo, map);
+				foreach (var pair in map)
+					if (pair.Key is Component c) CopyFields(c, pair.Value, map);
+				foreach (var pair in map)
+					if (pair.Key is Component c) ((Component)pair.Value).OnInstantiated(c);
+				clone.name = srcGo.name + "(Clone)";
+				Transform t = clone.transform, st = srcGo.transform;
+				if (parent != null && pos == null)
+				{
+					if (worldStays) { t.position = st.position; t.rotation = st.rotation; }
+					t.SetParent(parent, worldStays);
+				}
+				else
+				{
+					if (parent != null) t.SetParent(parent, false);
+					t.position = pos ?? st.position;
+					t.rotation = rot ?? st.rotation;
+				}
+			}
+			finally { EngineLoop.suspend--; }
+			EngineLoop.Refresh(clone);
+			return map[original];
+		}
+
+		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
+		{
+			var go = new GameObject(src.name) { layer = src.layer, tag = src.tag };
+			go.activeFlag = src.activeFlag;
+			map[src] = go;
+			foreach (var c in src.components.ToArray())
+			{
+				if (c.destroyed) continue;
+				if (c is Transform st)
+				{
+					if (st.GetType() != typeof(Transform)) go.AddComponentCore(st.GetType(), false);
+					map[st] = go.transform;
+					go.transform.localPosition = st.localPosition;
+					go.transform.localRotation = st.localRotation;
+					go.transform.localScale = st.localScale;
+				}
+				else
+				{
+					var nc = go.AddComponentCore(c.GetType(), false);
+					if (c is Behaviour b) ((Behaviour)nc).enabledFlag = b.enabledFlag;
+					map[c] = nc;
+				}
+			}
+			foreach (Transform child in src.transform)
+				CloneTree(child.gameObject, map).transform.SetParent(go.transform, false);
+			return go;
+		}
+
+		static readonly HashSet<Type> coreTypes = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(GameObject) };
+		static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
+
+		static List<FieldInfo> CopiedFields(Type type)
+		{
+			if (fieldCache.TryGetValue(type, out var list)) return list;
+			list = new List<FieldInfo>();
+			for (var t = type; t != null && !coreTypes.Contains(t); t = t.BaseType)
+			{
+				bool engine = t.Assembly == typeof(Object).Assembly;
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (engine || (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) || f.IsDefined(typeof(SerializeField), true)) list.Add(f);
+			}
+			return fieldCache[type] = list;
+		}
+
+		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
+		{
+			foreach (var f in CopiedFields(src.GetType()))
+				f.SetValue(dst, Remap(f.GetValue(src), map));
+		}
+
+		static object Remap(object v, Dictionary<Object, Object> map)
+		{
+			switch (v)
+			{
+				case Object o: return map.TryGetValue(o, out var n) ? n : o;
+				case Array arr:
+					var a = (Array)arr.Clone();
+					if (a.Rank == 1 && !a.GetType().GetElementType().IsValueType)
+						for (int i = 0; i < a.Length; i++)
+							if (a.GetValue(i) is Object e) a.SetValue(Remap(e, map), i);
+					return a;
+				case IList l when v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>):
+					var nl = (IList)Activator.CreateInstance(v.GetType());
+					foreach (var e in l) nl.Add(e is Object eo ? Remap(eo, map) : e);
+					return nl;
+				default: return v;
+			}
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	public abstract class PropertyAttribute : Attribute { }
+	public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+	public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+	public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+	public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute(float height = 8f) { this.height = height; } }
+	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
+	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute(int lines = 3) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public readonly Type[] types;
+		public RequireComponent(Type type) { types = new[] { type }; }
+		public RequireComponent(Type type, Type type2) { types = new[] { type, type2 }; }
+		public RequireComponent(Type type, Type type2, Type type3) { types = new[] { type, type2, type3 }; }
+	}
+}
