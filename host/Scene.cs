@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using EvmeLor;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// The game's root objects as the scene carries them: one object for each component that the code finds by
@@ -9,5 +15,126 @@ public static class Scene
 {
 	public static void Build()
 	{
+		var camera = Root("Main Camera", typeof(Camera), typeof(CameraControls));
+		camera.tag = "MainCamera";
+		Child(camera, "BlurParent/BlurCamera", typeof(Camera), typeof(BlurOptimized));
+		Root("UI Camera (Overlay)", typeof(Camera));
+
+		var core = Root("Core", typeof(AdManager));
+		Child(core, "Notifications", typeof(NotificationManager), typeof(LaunchReceiver));
+		Child(core, "EventSystem", typeof(EventSystem));
+		Root("SocialManager", typeof(SocialManager));
+
+		var stats = Inactive("StatsManager", typeof(StatsManager));
+		stats.SetActive(true);
+
+		var goods = Inactive("GoodsManager", typeof(GoodsManager));
+		Set(goods.GetComponent<GoodsManager>(), "storeStock", new List<Good> {
+			new Good("Coins", GoodType.COINPKG00, 500, 99, false, "Store/Coins0", "A pile of coins"),
+			new Good("Coins", GoodType.COINPKG01, 1500, 199, false, "Store/Coins1", "A sack of coins"),
+			new Good("Star Candy", GoodType.INVINCIBILITY00, 1, 100, true, "Store/Candy0", "Invincibility"),
+			new Good("Star Candy", GoodType.INVINCIBILITY01, 3, 250, true, "Store/Candy1", "Invincibility"),
+			new Good("Umbrella", GoodType.SHIELD00, 1, 100, true, "Store/Umbrella0", "A shield"),
+			new Good("Umbrella", GoodType.SHIELD01, 3, 250, true, "Store/Umbrella1", "A shield"),
+		});
+		Set(goods.GetComponent<GoodsManager>(), "inventory", new List<Good> {
+			new Good("Coins", GoodType.COINPKG00, 0, 0, true, "", ""),
+			new Good("Star Candy", GoodType.INVINCIBILITY00, 1, 0, true, "", ""),
+			new Good("Umbrella", GoodType.SHIELD00, 1, 0, true, "", ""),
+		});
+		Set(goods.GetComponent<GoodsManager>(), "durations", new List<float> { 10f, 8f, 3f });
+		goods.SetActive(true);
+
+		var xp = Inactive("XPManager", typeof(XPManager), typeof(LootManager));
+		var loot = xp.GetComponent<LootManager>();
+		loot.lootDuration = 4f;
+		loot.hazardBaseOdds = new List<float> { 1f, 1.5f, 0.5f, 2f };
+		Set(loot, "hazardScaleMax", 3f);
+		loot.playerLevelOddsMult = AnimationCurve.Linear(0f, 1f, 100f, 2f);
+		loot.waveOneTimeRewardMult = 10f;
+		xp.SetActive(true);
+
+		var pool = Inactive("PoolManager", typeof(PoolManager));
+		var pools = pool.GetComponent<PoolManager>();
+		pools.dropMinMax = new Vector2(0.5f, 2f);
+		pools.baseDifficulty = AnimationCurve.Linear(0f, 1f, 120f, 10f);
+		pools.dropOdds = new[] {
+			AnimationCurve.Linear(0f, 10f, 120f, 4f),
+			AnimationCurve.Linear(0f, 0f, 120f, 4f),
+			AnimationCurve.Linear(0f, 0f, 120f, 3f),
+			AnimationCurve.Linear(0f, 0f, 120f, 2f),
+		};
+		pool.SetActive(true);
+
+		var player = Inactive("Player", typeof(Player), typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D));
+		var giblet = player.GetComponent<Player>();
+		giblet.accel = 40f;
+		giblet.brake = 80f;
+		giblet.decel = 30f;
+		giblet.speedMax = 8f;
+		foreach (var sound in new[] { "Sound/Invincible", "Sound/LaughBreathy", "Sound/Idle/NastyIdiot", "Sound/UmbrellaHit", "Sound/Death/Impact" })
+			Child(player, sound, typeof(AudioSource));
+		Child(player, "DustRunTextured", typeof(ParticleSystem));
+		player.SetActive(true);
+
+		Root("Props");
+		Root("Spawn", typeof(Animator));
+		Root("FX");
+		Root("FXPool");
+		Root("FXRepo");
+		Root("SFXRepo");
+
+		Root("LightingManager", typeof(LightingManager));
+		Root("SceneSetupManager", typeof(SceneSetupManager));
+		Root("AudioManager", typeof(AudioManager));
+		Root("InputManager", typeof(InputManager));
+		Root("UIManager", typeof(UIManager));
+
+		var loop = Inactive("GameLoop", typeof(GameLoop));
+		var game = loop.GetComponent<GameLoop>();
+		game.tutorialThresholdDays = 7;
+		loop.SetActive(true);
+	}
+
+	static GameObject Root(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		foreach (var type in components)
+			go.AddComponent(type);
+		return go;
+	}
+
+	/// <summary>An object whose components wake only when it is activated, once its inspector values are set.</summary>
+	static GameObject Inactive(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		foreach (var type in components)
+			go.AddComponent(type);
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string path, params Type[] components)
+	{
+		Transform at = parent.transform;
+		foreach (var name in path.Split('/'))
+		{
+			Transform next = at.Find(name);
+			if (next == null)
+			{
+				next = new GameObject(name).transform;
+				next.SetParent(at, false);
+			}
+			at = next;
+		}
+		foreach (var type in components)
+			at.gameObject.AddComponent(type);
+		return at.gameObject;
+	}
+
+	/// <summary>Sets a private serialized field, as the inspector does.</summary>
+	static void Set(object component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 	}
 }

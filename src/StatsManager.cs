@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The player's statistics: logins, attempts, deaths, scores, coins, the upsell bookkeeping, the
 /// costume timer, rating and notification settings. Every instance field not marked NonSerialized
-/// is kept in a file; OnStart reads it back and each change writes it.
+/// is kept in a file; OnStart (also run on Awake) reads it back and each change writes it.
 /// </summary>
 public class StatsManager : MonoBehaviour, IStatistics, IDeath, ICollectCoins, ICompleteTutorial
 {
@@ -85,6 +85,9 @@ public class StatsManager : MonoBehaviour, IStatistics, IDeath, ICollectCoins, I
 	void Awake()
 	{
 		instance = this;
+		// Read here too, so the components reading the statistics in their own Start (the costume
+		// worn, the notification opt-in, the player level) see the saved values whatever the order.
+		OnStart();
 		NativeShare.NativeShareComplete += OnShareComplete;
 	}
 

@@ -48,7 +48,7 @@ public class XPManager : MonoBehaviour, ILevelUp, IWaveUp
 
 	void Start()
 	{
-		// Again once the statistics are loaded, so the menu shows the saved level.
+		// Again once every Awake has run and the statistics are read, so the menu shows the saved level.
 		OnEnable();
 	}
 

@@ -29,7 +29,6 @@ public class AchievementTests : GameTest
 	public void StatisticsAchievementsAdvanceOnDeathsCoinsAndTheTutorial()
 	{
 		var stats = new GameObject("Stats").AddComponent<StatsManager>();
-		stats.OnStart();
 		Make(EventType.Death, "cow", 2, "Cow");
 		Make(EventType.Death, "deaths", 4);
 		Make(EventType.Coin, "coins", 10);
@@ -71,12 +70,27 @@ public class AchievementTests : GameTest
 	}
 
 	[Fact]
+	public void PowerUpAchievementCountsUsesOfItsPowerUp()
+	{
+		var player = new GameObject("Player").AddComponent<Player>();
+		Make(EventType.UsePowerUp, "candy", 2, "INVINCIBILITY00");
+
+		player.ActivatePowerup(GoodType.INVINCIBILITY00);
+		player.ActivatePowerup(GoodType.SHIELD00);
+
+		AssertReported("candy", 50);
+		Assert.Single(Social.ReportedProgress);
+	}
+
+	[Fact]
 	public void AppOpenAndSignInCompleteTheirAchievements()
 	{
 		new GameObject("Social").AddComponent<SocialManager>();
 		Make(EventType.OpenApp, "open", 1);
 		Make(EventType.AuthToGameService, "signin", 1);
 
+		Frames(1);
+		Assert.Empty(Social.ReportedProgress);
 		Frames(1);
 
 		AssertReported("open", 100);

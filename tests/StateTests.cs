@@ -8,9 +8,7 @@ public class StateTests : GameTest
 {
 	static StatsManager NewStats()
 	{
-		var stats = new GameObject("Stats").AddComponent<StatsManager>();
-		stats.OnStart();
-		return stats;
+		return new GameObject("Stats").AddComponent<StatsManager>();
 	}
 
 	/// <summary>Sets the round's score, which GameLoop counts up while the player is alive.</summary>

@@ -101,10 +101,11 @@ namespace EvmeLor
             }
         }
 
-        // Raised from Start rather than Awake: the achievements subscribe in GameLoop.Start,
-        // which has to run before this one for them to hear the app open and the sign-in.
-        void Start()
+        // A frame after Start, when every Start has run: the achievements that listen for the app
+        // open and the sign-in subscribe in GameLoop.Start.
+        System.Collections.IEnumerator Start()
         {
+            yield return null;
             if (OpenApp != null)
                 OpenApp();
             Social.localUser.Authenticate(this.OnAuthenticated);

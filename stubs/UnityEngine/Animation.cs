@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+	public enum AnimatorUpdateMode { Normal, UnscaledTime = 2 }
 
 	public class RuntimeAnimatorController : Object { }
 
@@ -117,7 +117,6 @@ namespace UnityEngine
 		public void SetTrigger(string name) { bools[name] = true; }
 		public void ResetTrigger(string name) { bools[name] = false; }
 		public void SetFloat(string name, float value) { floats[name] = value; }
-		public float GetFloat(string name) { float v; floats.TryGetValue(name, out v); return v; }
 
 		float Length()
 		{

@@ -58,12 +58,6 @@ namespace UnityEngine
 			playing = true;
 		}
 
-		public void Pause()
-		{
-			offset = time;
-			playing = false;
-		}
-
 		public void Stop()
 		{
 			offset = 0f;

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum ScreenOrientation { LandscapeLeft = 3, Landscape = 3 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
 	public static class Screen
 	{
@@ -38,7 +38,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class AndroidJavaObject : System.IDisposable
+	public class AndroidJavaObject
 	{
 		/// Not Unity API: every constructor ("<init>"), call and static read made, in order.
 		public static readonly List<(string className, string method, object[] args)> Calls = new List<(string, string, object[])>();
@@ -46,7 +46,7 @@ namespace UnityEngine
 		/// Not Unity API: what `getId` answers (the advertising id).
 		public static string AdvertisingId = "38400000-8cf0-11bd-b23e-10b96e40000d";
 
-		public string className { get; private set; }
+		readonly string className;
 
 		public AndroidJavaObject(string className, params object[] args) : this(className, args, true) { }
 
@@ -81,8 +81,6 @@ namespace UnityEngine
 		{
 			return Call<T>(fieldName);
 		}
-
-		public void Dispose() { }
 
 		// An object answer is a new object named after the member; a string one is the advertising id
 		// for getId and the member's name otherwise; any other type has its default.

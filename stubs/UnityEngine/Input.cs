@@ -2,7 +2,7 @@
 // with Input.SetTouches, and they stay until set again.
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary }
 
 	public struct Touch
 	{
@@ -17,8 +17,6 @@ namespace UnityEngine
 
 		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
 		public static int touchCount { get { return current.Length; } }
-
-		public static Touch GetTouch(int index) { return current[index]; }
 
 		/// Not Unity API: sets the touches of the frames to come (none clears them).
 		public static void SetTouches(params Touch[] touches)

@@ -22,15 +22,7 @@ namespace UnityEngine
 		}
 
 		public void SetColor(string name, Color value) { colors[name] = value; }
-		public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : Color.white; }
 		public void SetFloat(string name, float value) { floats[name] = value; }
-		public float GetFloat(string name) { float f; floats.TryGetValue(name, out f); return f; }
-
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
 	}
 
 	public class Texture : Object
@@ -107,8 +99,7 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		float started;
-
-		public bool isPlaying { get; private set; }
+		bool isPlaying;
 		/// Not Unity API: the seconds an emission lasts (default 1), as no particles are simulated.
 		public float lifetime { get; set; } = 1f;
 
@@ -154,7 +145,6 @@ namespace UnityEngine
 		float alpha = 1f;
 
 		public void SetAlpha(float alpha) { this.alpha = alpha; }
-		public float GetAlpha() { return alpha; }
 	}
 
 	public class RectTransform : Transform

@@ -10,7 +10,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface ILocalUser
 	{
-		bool authenticated { get; }
 		void Authenticate(Action<bool> callback);
 	}
 }
@@ -21,11 +20,8 @@ namespace UnityEngine
 	{
 		class LocalUser : ILocalUser
 		{
-			public bool authenticated { get; private set; }
-
 			public void Authenticate(Action<bool> callback)
 			{
-				authenticated = true;
 				if (callback != null) callback(true);
 			}
 		}

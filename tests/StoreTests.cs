@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EvmeLor;
+using EvmeLor.Costumes;
+using EvmeLor.Store;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Builds the few scene objects and Resources prefabs the store and upsell code looks up.
+/// </summary>
+static class StoreScene
+{
+	/// <summary>Finds or makes each object along the path (under root, or from the scene roots).</summary>
+	public static GameObject Make(string path, params Type[] components)
+	{
+		return Make(null, path, components);
+	}
+
+	public static GameObject Make(GameObject root, string path, params Type[] components)
+	{
+		Transform at = root == null ? null : root.transform;
+		foreach (var name in path.Split('/'))
+		{
+			var next = at != null ? at.Find(name) : GameObject.Find("/" + name) != null ? GameObject.Find("/" + name).transform : null;
+			if (next == null)
+			{
+				next = new GameObject(name).transform;
+				next.SetParent(at, false);
+			}
+			at = next;
+		}
+		foreach (var type in components)
+			if (at.GetComponent(type) == null)
+				at.gameObject.AddComponent(type);
+		return at.gameObject;
+	}
+
+	/// <summary>The placeholder Resources gives for the path, filled in by the test before use.</summary>
+	public static GameObject Prefab(string path, Type loadAs = null)
+	{
+		return (GameObject)Resources.Load(path, loadAs ?? typeof(GameObject));
+	}
+
+	/// <summary>The overlay camera with its wait screen, notice prefabs and wallet, and the UIManager.</summary>
+	public static void Overlay()
+	{
+		var wait = Prefab("UI/ExternalWaitScreen");
+		wait.AddComponent<Canvas>();
+		Make(wait, "OverlayBackground", typeof(Image), typeof(Animator));
+		Make(wait, "OverlayBackground/Spinner");
+		Make(wait, "OverlayBackground/SplatterParent/Splatter", typeof(Image), typeof(Animator)).SetActive(false);
+		Make(wait, "OverlayBackground/Fartexplosion", typeof(Animator)).SetActive(false);
+		wait.SetActive(false);
+		foreach (var modal in new[] { Prefab("UI/GenericModal"), Prefab("UI/ConfirmationModal") })
+		{
+			modal.AddComponent<Animator>();
+			foreach (var text in new[] { "Heading", "Body", "Amount" })
+				Make(modal, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
+			foreach (var button in new[] { "Scroll View/Cancel", "Scroll View/Viewport/Content/Buttons/Cancel", "Scroll View/Viewport/Content/Buttons/Confirm" })
+				Make(modal, button, typeof(Button));
+		}
+		Make("UI Camera (Overlay)/Canvas/Wallet/Button/Text", typeof(TextMeshProUGUI));
+		Make("Main Camera", typeof(Camera)).tag = "MainCamera";
+		Make("UI Camera (Overlay)", typeof(Camera));
+		Make("UI", typeof(UIManager));
+	}
+
+	public static GoodsManager Goods(uint coins, params Good[] stock)
+	{
+		var go = new GameObject("GoodsManager");
+		go.SetActive(false);
+		var goods = go.AddComponent<GoodsManager>();
+		Set(goods, "storeStock", stock.ToList());
+		Set(goods, "inventory", new List<Good> {
+			new Good("Monies", GoodType.COINPKG00, coins, 0, true, "", ""),
+			new Good("Candy", GoodType.INVINCIBILITY00, 0, 0, true, "", ""),
+			new Good("Umbrella", GoodType.SHIELD00, 0, 0, true, "", "") });
+		go.SetActive(true);
+		return goods;
+	}
+
+	/// <summary>The stats, notifications and goods a costume countdown reads.</summary>
+	public static StatsManager Countdown(uint coins)
+	{
+		Make("Core/Notifications", typeof(NotificationManager));
+		Goods(coins);
+		return Make("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
+	}
+
+	public static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	public static void Click(GameObject button)
+	{
+		button.GetComponent<Button>().onClick.Invoke();
+	}
+
+	/// <summary>The shown text with this content, or null.</summary>
+	public static TextMeshProUGUI Shown(string text)
+	{
+		return UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().FirstOrDefault(t => t.text == text);
+	}
+
+	/// <summary>Clicks a button of the notice whose heading shows the text.</summary>
+	public static void Answer(string heading, string button = "Scroll View/Cancel")
+	{
+		var modal = Shown(heading).transform.parent.parent.parent.parent;
+		Click(modal.Find(button).gameObject);
+	}
+}
+
+/// <summary>A store the tests hand in: it answers every purchase paid, or never answers at all.</summary>
+class TestStore : IStore
+{
+	public bool Answers = true;
+	public List<string> Owned = new List<string>();
+
+	public void Purchase(string productId, Action<bool> onFinished)
+	{
+		if (Answers)
+			onFinished(true);
+	}
+
+	public void Restore(Action<bool, List<string>> onFinished)
+	{
+		onFinished(true, Owned);
+	}
+}
+
+public class StoreTests : GameTest
+{
+	readonly IStore _unpaid = UnityPurchasing.Store;
+
+	public override void Dispose()
+	{
+		UnityPurchasing.Store = _unpaid;
+		base.Dispose();
+	}
+
+	[Fact]
+	public void CostumeUnlocksOnlyWhenPaidForOrRestored()
+	{
+		StoreScene.Overlay();
+		StoreScene.Goods(0);
+		StoreScene.Make("UI Camera (Overlay)/Canvas", typeof(Canvas));
+		foreach (var sound in new[] { "Costumes/Beep", "Purchase/Success", "Purchase/Failure" })
+			StoreScene.Make("Sounds/UI/" + sound, typeof(AudioSource));
+		var select = StoreScene.Make("UI Camera (Overlay)/Canvas/CostumeSelect");
+		StoreScene.Make(select, "Button", typeof(Button));
+		StoreScene.Make(select, "Button/Button", typeof(Animator));
+		StoreScene.Make(select, "Back/Button", typeof(Button), typeof(Animator));
+		StoreScene.Make(select, "Restore/Button", typeof(Button), typeof(Animator));
+		StoreScene.Make(select, "Name/Top", typeof(TextMeshProUGUI));
+		StoreScene.Make(select, "Name/Bottom", typeof(TextMeshProUGUI));
+		var content = StoreScene.Make(select, "Scroll View/Viewport/Content", typeof(RectTransform));
+		for (int i = 0; i < CostumeDataManager.Costumes.Count; i++)
+			StoreScene.Make(content, "Cell" + i);
+		var scroll = StoreScene.Make(select, "Scroll View", typeof(ScrollRect)).GetComponent<ScrollRect>();
+		scroll.content = content.GetComponent<RectTransform>();
+		scroll.horizontalNormalizedPosition = 3f / (CostumeDataManager.Costumes.Count - 1);
+		select.SetActive(false);
+		var picker = select.AddComponent<CostumeUIManager>();
+		picker.locked = new Material();
+		select.SetActive(true);
+
+		GameLoop.phase = GamePhase.Costumes;
+		picker.Show();
+		Frames(1);
+		var hockey = CostumeDataManager.Costumes.First(c => c.Index == 3);
+		var use = GameObject.Find("UI Camera (Overlay)/Canvas/CostumeSelect/Button");
+
+		StoreScene.Click(use);
+		Frames(100);
+		Assert.False(GoodsManager.IsCostumeUnlocked(hockey));
+		StoreScene.Answer("\nPurchase Failed!");
+		Frames(100);
+
+		var store = new TestStore { Owned = { "monarchcost" } };
+		UnityPurchasing.Store = store;
+		StoreScene.Click(use);
+		Frames(100);
+		Assert.False(GoodsManager.IsCostumeUnlocked(hockey));
+		StoreScene.Answer("\nPurchase Succeeded!");
+		// Unity's animator enters the explosion clip by itself; here the test plays it.
+		GameObject.Find("UI Camera (Overlay)/ExternalWaitScreen").transform.Find("OverlayBackground/Fartexplosion").GetComponent<Animator>().Play("CostumePlosion");
+		Frames(150);
+		Assert.True(GoodsManager.IsCostumeUnlocked(hockey));
+
+		StoreScene.Click(GameObject.Find("UI Camera (Overlay)/Canvas/CostumeSelect/Restore/Button"));
+		Frames(100);
+		Assert.True(GoodsManager.IsCostumeUnlocked(CostumeDataManager.GetCostumeFromProductId("monarchcost")));
+		Assert.NotNull(StoreScene.Shown("Restore Complete!"));
+	}
+
+	[Fact]
+	public void FastForwardSpendsTheTiersPriceOrRefusesWhenShort()
+	{
+		StoreScene.Overlay();
+		var stats = StoreScene.Countdown(2000);
+		// 90 minutes left costs the 2-hour tier's 1250.
+		stats.ProcessCostumeTimerChange(DateTime.Now.AddMinutes(90), 5);
+		var button = StoreScene.Make("FastForward", typeof(Button), typeof(Animator), typeof(FastForwardButton));
+		Frames(1);
+
+		StoreScene.Click(button);
+		Frames(60);
+		Assert.Equal(750u, GoodsManager.GetCurrencyAmount());
+		Assert.True(stats.NextCostumeAward <= DateTime.Now);
+
+		var due = DateTime.Now.AddHours(20);
+		stats.ProcessCostumeTimerChange(due, 8);
+		StoreScene.Click(button);
+		Frames(60);
+		Assert.Equal(750u, GoodsManager.GetCurrencyAmount());
+		Assert.Equal(due, stats.NextCostumeAward);
+		Assert.NotNull(StoreScene.Shown("Oops!"));
+	}
+
+	[Fact]
+	public void FedPeachBringsTheCostumeCloser()
+	{
+		StoreScene.Overlay();
+		var stats = StoreScene.Countdown(0);
+		// Tier 4 waits an hour; a peach takes 10 % of that off.
+		var due = DateTime.Now.AddMinutes(30);
+		stats.ProcessCostumeTimerChange(due, 4);
+		StoreScene.Prefab("Prefabs/Costumes/FastForwardTimer", typeof(UnityEngine.Object)).AddComponent<FastForwardController>();
+		StoreScene.Make("UI Camera (Overlay)/Canvas/Upsell/Claim", typeof(Button));
+		StoreScene.Make("Sounds/UI/Upsell/Chime", typeof(AudioSource));
+		var banner = StoreScene.Make("Controller");
+		banner.SetActive(false);
+		foreach (var part in new[] { "HintLeft", "HintRight", "TransitionFlare" })
+			StoreScene.Make(banner, part, typeof(Animator));
+		StoreScene.Make(banner, "HintLeft/Notifications", typeof(Button), typeof(Animator), typeof(CostumeNotificationController));
+		foreach (var part in new[] { "GoatsieEgg", "Radial", "CostumeReady" })
+			StoreScene.Make(banner, part);
+		foreach (var label in new[] { "TimerLabel", "TimerText", "RightText", "LeftText" })
+			StoreScene.Make(banner, label, typeof(TextMeshProUGUI));
+		var controller = banner.AddComponent<CostumeTimerController>();
+		banner.SetActive(true);
+		Frames(1);
+
+		controller.PeachFed();
+		Assert.Equal(due.AddMinutes(-6), stats.NextCostumeAward);
+	}
+
+	[Fact]
+	public void CoinPackFromTheShelfIsCreditedOnlyWhenPaid()
+	{
+		StoreScene.Overlay();
+		var pack = new Good("Pile", GoodType.COINPKG01, 500, 99, false, "", "");
+		StoreScene.Goods(100, pack);
+		StoreScene.Make("Game", typeof(GameLoop));
+		StoreScene.Make("WorldUI", typeof(Canvas));
+		StoreScene.Make("WorldUI/Sounds/Cant", typeof(AudioSource));
+		StoreScene.Make("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
+		var result = StoreScene.Make("WorldUI/ResultModals/Modal1", typeof(Animator));
+		foreach (var text in new[] { "Heading", "Amount", "Flavor" })
+			StoreScene.Make(result, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
+		StoreScene.Make(result, "Scroll View/Cancel", typeof(Button));
+		Frames(1);
+
+		UIManager.OnPurchaseClicked("COINPKG01");
+		Frames(100);
+		Assert.Equal(100u, GoodsManager.GetCurrencyAmount());
+		Assert.NotNull(StoreScene.Shown("\nPurchase Failed!"));
+
+		UnityPurchasing.Store = new TestStore();
+		UIManager.OnPurchaseClicked("COINPKG01");
+		Frames(100);
+		Assert.Equal(600u, GoodsManager.GetCurrencyAmount());
+		Assert.NotNull(StoreScene.Shown("\nOooh, Shiney!"));
+	}
+
+	[Fact]
+	public void TipCloudShowsAGoalOrFallsBackToAHint()
+	{
+		StoreScene.Overlay();
+		StoreScene.Countdown(0);
+		StoreScene.Make("XP", typeof(XPManager));
+		StoreScene.Make("Game", typeof(GameLoop));
+		var cloud = StoreScene.Make("HintCloud", typeof(Animator), typeof(ShrinkOut), typeof(ExpandIn));
+		StoreScene.Make(cloud, "Text/Body", typeof(TextMeshProUGUI));
+		var tips = cloud.AddComponent<TipCloud>();
+		cloud.SetActive(false);
+		var body = cloud.transform.Find("Text/Body").GetComponent<TextMeshProUGUI>();
+		var score = typeof(GameLoop).GetField("currentScore", BindingFlags.Static | BindingFlags.NonPublic);
+		var goals = new[] { "Survive until\nwave 1!", "Get 100 monies\nin 1 match!", "Get Giblet\nto level 5!", GoalService.COSTUME_FREE };
+
+		score.SetValue(null, 20.0);
+		tips.Refresh();
+		Frames(60);
+		Assert.True(cloud.activeSelf);
+		Assert.Contains(body.text, goals);
+
+		score.SetValue(null, 5.0);
+		tips.Refresh();
+		Assert.DoesNotContain(body.text, goals);
+		Assert.NotEmpty(body.text);
+
+		var hidden = false;
+		tips.Hide().Then(() => hidden = true);
+		Frames(60);
+		Assert.True(hidden);
+		Assert.False(cloud.activeSelf);
+	}
+}
