@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using EvmeLor;
 using EvmeLor.Upsell;
-using RSG;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
