@@ -15,7 +15,7 @@ public static class Scene
 {
 	public static void Build()
 	{
-		var camera = Root("Main Camera", typeof(Camera), typeof(CameraControls));
+		var camera = Root("Main Camera", typeof(Camera), typeof(Animator), typeof(CameraControls));
 		camera.tag = "MainCamera";
 		Child(camera, "BlurParent/BlurCamera", typeof(Camera), typeof(BlurOptimized));
 		Root("UI Camera (Overlay)", typeof(Camera));
@@ -67,6 +67,7 @@ public static class Scene
 		pool.SetActive(true);
 
 		var player = Inactive("Player", typeof(Player), typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D));
+		player.layer = LayerMask.NameToLayer("Player");
 		var giblet = player.GetComponent<Player>();
 		giblet.accel = 40f;
 		giblet.brake = 80f;
@@ -77,6 +78,13 @@ public static class Scene
 		Child(player, "DustRunTextured", typeof(ParticleSystem));
 		player.SetActive(true);
 
+		var level = Root("Level");
+		foreach (var side in new[] { "RockMonsterLeft", "RockMonsterRight" })
+		{
+			var monster = Child(level, "GroundForeground/" + side, typeof(CircleCollider2D), typeof(Animator), typeof(Prop));
+			foreach (var sound in new[] { "SFX/Falling", "SFX/HitGround", "SFX/HitGiblet" })
+				Child(monster, sound, typeof(AudioSource));
+		}
 		Root("Props");
 		Root("Spawn", typeof(Animator));
 		Root("FX");
@@ -88,7 +96,10 @@ public static class Scene
 		Root("SceneSetupManager", typeof(SceneSetupManager));
 		Root("AudioManager", typeof(AudioManager));
 		Root("InputManager", typeof(InputManager));
-		Root("UIManager", typeof(UIManager));
+		var ui = Inactive("UIManager", typeof(UIManager));
+		ui.GetComponent<UIManager>().successText = new[] { "Nice dodging!", "Legendary!" };
+		ui.GetComponent<UIManager>().failureText = new[] { "Squashed again.", "So close!" };
+		ui.SetActive(true);
 
 		var loop = Inactive("GameLoop", typeof(GameLoop));
 		var game = loop.GetComponent<GameLoop>();

@@ -563,7 +563,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         purchaseStartTime = DateTime.Now;
 
         Animator spinner = spinnerScreen.transform.Find("OverlayBackground/Spinner").gameObject.GetComponent<Animator>();
-        Animator background = spinnerScreen.GetComponentInChildren<Animator>();
+        Animator background = spinnerScreen.GetComponentInChildren<Animator>(true);
         
         // This cancels any pending timeout and hides a leftover generic modal before a new wait
         // begins.

@@ -42,7 +42,8 @@ namespace UnityEngine
 				float t = Elapsed();
 				return Length > 0f ? (loop ? t % Length : Mathf.Min(t, Length)) : 0f;
 			}
-			set { offset = value; start = Time.unscaledTime; }
+			// A source whose clip has ended is stopped; setting its time does not start it again.
+			set { playing = isPlaying; offset = value; start = Time.unscaledTime; }
 		}
 
 		float Elapsed()
@@ -53,7 +54,7 @@ namespace UnityEngine
 		public void Play()
 		{
 			// A stopped source starts from its time (0 unless set); a playing one restarts.
-			if (playing) offset = 0f;
+			if (isPlaying) offset = 0f;
 			start = Time.unscaledTime;
 			playing = true;
 		}

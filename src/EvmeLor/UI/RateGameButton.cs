@@ -58,7 +58,7 @@ namespace EvmeLor.UI
         private void UnregisterListener()
         {
             // This clears every listener on the child button, not only OnButtonClicked.
-            GetComponentInChildren<Button>().onClick.RemoveAllListeners();
+            GetComponentInChildren<Button>(true).onClick.RemoveAllListeners();
         }
 
         private void OnButtonClicked()
