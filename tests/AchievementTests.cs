@@ -83,9 +83,11 @@ public class AchievementTests : GameTest
 	}
 
 	[Fact]
-	public void AppOpenAndSignInCompleteTheirAchievements()
+	public void AppOpenSignInAndResumeActivateTheAppAndCompleteTheirAchievements()
 	{
+		Facebook.Unity.FB.Activations = 0;
 		new GameObject("Social").AddComponent<SocialManager>();
+		Assert.Equal(1, Facebook.Unity.FB.Activations);
 		Make(EventType.OpenApp, "open", 1);
 		Make(EventType.AuthToGameService, "signin", 1);
 
@@ -95,6 +97,13 @@ public class AchievementTests : GameTest
 
 		AssertReported("open", 100);
 		AssertReported("signin", 100);
+
+		Screen.orientation = ScreenOrientation.Landscape;
+		EngineLoop.SendMessageToAll("OnApplicationPause", true);
+		Assert.Equal(1, Facebook.Unity.FB.Activations);
+		EngineLoop.SendMessageToAll("OnApplicationPause", false);
+		Assert.Equal(2, Facebook.Unity.FB.Activations);
+		Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 	}
 
 	[Fact]
