@@ -158,11 +158,16 @@ public class GameplayServicesTests : GameTest
 		bool closed = false;
 		int watched = 0;
 		ads.WatchAd += () => watched++;
+		Social.ReportedProgress.Clear();
+		var achievement = EvmeLor.Achievements.Achievement.Create(EvmeLor.Achievements.EventType.WatchAd, null);
+		achievement.MaxValue = 1;
+		achievement.NativeAchievementId = "watch";
 		ads.ShowRewardVideo(() => closed = true);
 		Assert.True(ads.IsRewardVideoStillPlaying() && AudioListener.pause);
 		Frames(10);
 		Assert.True(closed);
 		Assert.Equal(1, watched);
+		Assert.Contains(Social.ReportedProgress, p => p.achievementID == "watch" && p.progress == 100);
 		Assert.False(ads.IsRewardVideoStillPlaying() || AudioListener.pause);
 		Assert.Equal(50u, GoodsManager.GetCurrencyAmount());
 		Assert.Equal(new[] { "Watch Video from Store", "Upsell Video Rewarded" }, FB.LoggedEvents.Select(e => e.name));

@@ -139,6 +139,10 @@ public class PlayerTests : GameTest
 		StoreScene.Set(goods, "durations", new List<float> { 10f, 3f, 2f });
 		var blocked = new List<GoodType>();
 		player.BlockWithPowerUp += blocked.Add;
+		Social.ReportedProgress.Clear();
+		var umbrella = EvmeLor.Achievements.Achievement.Create(EvmeLor.Achievements.EventType.BlockWithPowerUp, "SHIELD00");
+		umbrella.MaxValue = 2;
+		umbrella.NativeAchievementId = "umbrella";
 
 		player.ActivatePowerup(GoodType.INVINCIBILITY00);
 		Frames(2);
@@ -158,6 +162,7 @@ public class PlayerTests : GameTest
 		Frames(60);
 		Assert.False(player.isShielded);
 		Assert.Equal(new[] { GoodType.INVINCIBILITY00, GoodType.SHIELD00, GoodType.SHIELD00 }, blocked);
+		Assert.Contains(Social.ReportedProgress, p => p.achievementID == "umbrella" && p.progress == 100);
 
 		player.OnCollisionEnter2D(HitBy("Cow"));
 		Assert.False(player.isAlive);

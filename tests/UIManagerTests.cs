@@ -248,6 +248,9 @@ public class UIManagerTests : GameTest
 		var visit = Achievement.Create(EvmeLor.Achievements.EventType.VisitStore, null);
 		visit.MaxValue = 1;
 		visit.NativeAchievementId = "visit";
+		var shields = Achievement.Create(EvmeLor.Achievements.EventType.PurchaseVirtualGood, "SHIELD01");
+		shields.MaxValue = 2;
+		shields.NativeAchievementId = "shields";
 		var bought = new List<(GoodType, int)>();
 		ui.PurchaseVirtualGood += (type, amount) => bought.Add((type, amount));
 		GameLoop.phase = GamePhase.Results;
@@ -269,6 +272,7 @@ public class UIManagerTests : GameTest
 		Assert.Equal(5u, GoodsManager.GetShieldAmount());
 		Assert.NotNull(StoreScene.Shown("\nRight On!"));
 		Assert.Equal(new[] { (GoodType.SHIELD01, 5) }, bought);
+		Assert.Contains(Social.ReportedProgress, p => p.achievementID == "shields" && p.progress == 100);
 
 		StoreScene.Click(listing);
 		Frames(60, 0.05f);
