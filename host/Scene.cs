@@ -25,8 +25,7 @@ public static class Scene
 		Child(core, "EventSystem", typeof(EventSystem));
 		Root("SocialManager", typeof(SocialManager));
 
-		var stats = Inactive("StatsManager", typeof(StatsManager));
-		stats.SetActive(true);
+		Root("StatsManager", typeof(StatsManager));
 
 		var goods = Inactive("GoodsManager", typeof(GoodsManager));
 		Set(goods.GetComponent<GoodsManager>(), "storeStock", new List<Good> {

@@ -38,15 +38,12 @@ public class LightingManager : MonoBehaviour, ITimeOfDay
 	}
 
 	/// <summary>
-	/// Winds the cycle back from the given wave to the first, one wave's time of day at a time,
-	/// over the given seconds. Going back passes no time of day, so nothing is reported.
+	/// Winds the cycle back to the first wave's time of day over the given seconds. Going back
+	/// passes no time of day, so nothing is reported.
 	/// </summary>
 	public IEnumerator ResetDayNightCycle(int waveLevel, int seconds)
 	{
-		for (int wave = waveLevel; wave >= 1; wave--)
-		{
-			timeOfDay = TimeOfDayOf(wave);
-			yield return new WaitForSeconds((float)seconds / waveLevel);
-		}
+		yield return new WaitForSeconds(seconds);
+		timeOfDay = TimeOfDayOf(1);
 	}
 }

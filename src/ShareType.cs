@@ -4,8 +4,5 @@
 public enum ShareType
 {
 	None,
-	Facebook,
-	Twitter,
-	Instagram,
 	Other
 }

@@ -84,10 +84,10 @@ namespace DG.Tweening
 
 	public static class TweenShortcuts
 	{
-		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)
+		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration)
 		{
 			return new Tweener(target, () => target.anchoredPosition.x,
-				x => target.anchoredPosition = new Vector2(snapping ? Mathf.Round(x) : x, target.anchoredPosition.y), endValue, duration);
+				x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration);
 		}
 
 		public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)

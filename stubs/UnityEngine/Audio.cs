@@ -1,5 +1,5 @@
 // Stand-in for Unity's audio: nothing is heard. An AudioSource counts as playing until its clip's
-// length has passed (a looping one until stopped); AudioListener keeps its volume and pause flag.
+// length has passed; AudioListener keeps its volume and pause flag.
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool mute { get; set; }
-		public bool loop { get; set; }
 		public bool ignoreListenerVolume { get; set; }
 		public bool ignoreListenerPause { get; set; }
 
@@ -31,7 +30,7 @@ namespace UnityEngine
 
 		public bool isPlaying
 		{
-			get { return playing && (loop ? Length > 0f : Elapsed() < Length); }
+			get { return playing && Elapsed() < Length; }
 		}
 
 		public float time
@@ -40,7 +39,7 @@ namespace UnityEngine
 			{
 				if (!playing) return offset;
 				float t = Elapsed();
-				return Length > 0f ? (loop ? t % Length : Mathf.Min(t, Length)) : 0f;
+				return Mathf.Min(t, Length);
 			}
 			// A source whose clip has ended is stopped; setting its time does not start it again.
 			set { playing = isPlaying; offset = value; start = Time.unscaledTime; }

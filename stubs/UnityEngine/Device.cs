@@ -43,8 +43,8 @@ namespace UnityEngine
 		/// Not Unity API: every constructor ("<init>"), call and static read made, in order.
 		public static readonly List<(string className, string method, object[] args)> Calls = new List<(string, string, object[])>();
 
-		/// Not Unity API: what `getId` answers (the advertising id).
-		public static string AdvertisingId = "38400000-8cf0-11bd-b23e-10b96e40000d";
+		// What `getId` answers (the advertising id).
+		const string AdvertisingId = "38400000-8cf0-11bd-b23e-10b96e40000d";
 
 		readonly string className;
 
@@ -65,11 +65,6 @@ namespace UnityEngine
 		{
 			Calls.Add((className, methodName, args));
 			return Answer<T>(methodName);
-		}
-
-		public void CallStatic(string methodName, params object[] args)
-		{
-			CallStatic<object>(methodName, args);
 		}
 
 		public T CallStatic<T>(string methodName, params object[] args)

@@ -68,7 +68,8 @@ namespace UnityEngine
 
 	public struct LayerMask
 	{
-		static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Player", "Prop", "Ground" };
+		// Layer 0 is every new object's; the game's own layers follow.
+		static readonly string[] layers = { "Default", "Player", "Prop", "Ground" };
 
 		public static int NameToLayer(string layerName)
 		{

@@ -1,28 +1,19 @@
 // Stand-in for Unity's rendering types (renderers, materials, textures, sprites, cameras, canvases,
 // RectTransform, particle systems): nothing is drawn; each keeps the values set on it.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum TextureFormat { RGB24 = 3 }
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+	public enum RenderMode { ScreenSpaceCamera = 1, WorldSpace }
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-
 		public Material() { }
+		public Material(Material source) { name = source.name; }
 
-		public Material(Material source)
-		{
-			name = source.name;
-			colors = new Dictionary<string, Color>(source.colors);
-			floats = new Dictionary<string, float>(source.floats);
-		}
-
-		public void SetColor(string name, Color value) { colors[name] = value; }
-		public void SetFloat(string name, float value) { floats[name] = value; }
+		// Nothing is drawn and nothing reads shader properties back, so they are not kept.
+		public void SetColor(string name, Color value) { }
+		public void SetFloat(string name, float value) { }
 	}
 
 	public class Texture : Object
@@ -33,8 +24,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public Texture2D() { }
-
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
 			this.width = width;
@@ -73,7 +62,6 @@ namespace UnityEngine
 	{
 		bool instanced;
 
-		public bool enabled { get; set; } = true;
 		public Material sharedMaterial { get; set; }
 
 		/// As in Unity, the first read gives this renderer its own copy of the shared material.
@@ -100,8 +88,6 @@ namespace UnityEngine
 	{
 		float started;
 		bool isPlaying;
-		/// Not Unity API: the seconds an emission lasts (default 1), as no particles are simulated.
-		public float lifetime { get; set; } = 1f;
 
 		public void Play() { isPlaying = true; started = Time.time; }
 		public void Stop() { isPlaying = false; }
@@ -109,7 +95,7 @@ namespace UnityEngine
 
 		public bool IsAlive()
 		{
-			return isPlaying && Time.time - started < lifetime;
+			return isPlaying && Time.time - started < 1f;  // no particles are simulated: an emission lasts a second
 		}
 	}
 
@@ -142,9 +128,7 @@ namespace UnityEngine
 
 	public class CanvasRenderer : Component
 	{
-		float alpha = 1f;
-
-		public void SetAlpha(float alpha) { this.alpha = alpha; }
+		public void SetAlpha(float alpha) { }
 	}
 
 	public class RectTransform : Transform

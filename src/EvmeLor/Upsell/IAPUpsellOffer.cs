@@ -32,7 +32,7 @@ namespace EvmeLor.Upsell
 			var result = new Promise ();
 			StartTimeoutTimer ().Catch (e => Lose (result, e));
 			var purchase = new Store.IAPManager ().BuyProductID (_good.Type.ToString ().ToLower ());
-			purchase.Catch (e => { if (_isStillRacing) Lose (result, new TransactionFailedException ()); });
+			purchase.Catch (e => { if (_isStillRacing) Lose (result, e); });
 			purchase.Then (() => OnPurchaseComplete (_good)).Then (() => { if (result.CurState == PromiseState.Pending) result.Resolve (); });
 			return result;
 		}
@@ -44,7 +44,7 @@ namespace EvmeLor.Upsell
 		private void Lose (Promise result, Exception exception)
 		{
 			_isStillRacing = false;
-			_background.Hide ().Then (() => result.Reject (exception));
+			_background.Hide ().Then (() => { if (result.CurState == PromiseState.Pending) result.Reject (exception); });
 		}
 
 		public IPromise StartTimeoutTimer()

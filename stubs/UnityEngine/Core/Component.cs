@@ -11,8 +11,6 @@ namespace UnityEngine
 		public GameObject gameObject { get => go; internal set => go = value; }
 		public Transform transform => go?.transform;
 		public override string name { get => go?.name; set { if (go != null) go.name = value; } }
-		public string tag { get => go.tag; set => go.tag = value; }
-		public bool CompareTag(string tag) => go.tag == tag;
 
 		/// <summary>Called on a copy made by Instantiate after its fields were copied from <paramref name="original"/>.</summary>
 		protected internal virtual void OnInstantiated(Component original) { }
@@ -21,11 +19,8 @@ namespace UnityEngine
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-		public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
+		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component
@@ -41,24 +36,11 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine, null);
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			var routine = EngineLoop.Send(this, methodName, value) as IEnumerator;
-			return routine == null ? null : EngineLoop.StartCoroutine(this, routine, methodName);
-		}
+		public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 		public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.routine == routine);
-		public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
-		public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
 		public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
 
-		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
-		public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-		public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-		public static void print(object message) => Debug.Log(message);
+		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 	}
 
 	public class Transform : Component, IEnumerable
@@ -82,7 +64,7 @@ namespace UnityEngine
 		public void SetParent(Transform p, bool worldPositionStays = true)
 		{
 			if (p == parentT) return;
-			for (var t = p; t != null; t = t.parentT) if (t == this) { Debug.LogError("Cannot parent a transform under itself."); return; }
+			for (var t = p; t != null; t = t.parentT) if (t == this) { Debug.LogError("SetParent: a transform cannot go under itself."); return; }
 			Vector3 wp = position, ws = lossyScale;
 			Quaternion wr = rotation;
 			parentT?.children.Remove(this);
@@ -112,11 +94,7 @@ namespace UnityEngine
 			get => parentT == null ? localRot : parentT.rotation * localRot;
 			set => localRot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
-		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -129,22 +107,10 @@ namespace UnityEngine
 			var v = Quaternion.Inverse(localRot) * (p - localPos);
 			return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
 		}
-		public void Translate(Vector3 translation) => position += rotation * translation;
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-		public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
-		public void SetSiblingIndex(int index)
-		{
-			if (parentT == null) return;
-			parentT.children.Remove(this);
-			parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
-		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
 
 		public Transform Find(string path)
 		{

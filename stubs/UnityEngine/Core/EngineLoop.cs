@@ -15,48 +15,19 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float realtimeSinceStartup => unscaledTime;
 		public static int frameCount { get; internal set; }
-		public static float timeSinceLevelLoad => time;
 	}
 
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public virtual void Reset() { }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < until;
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => !predicate();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
-	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal enum Wait { Frame, Seconds, EndOfFrame, Fixed, Custom, Child }
+		internal enum Wait { Frame, Seconds, EndOfFrame, Child }
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal Wait wait;
 		internal int yieldFrame;
 		internal float until;
@@ -71,7 +42,7 @@ namespace UnityEngine
 		static readonly List<Behaviour> behaviours = new List<Behaviour>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(Object obj, float due)> destroyQueue = new List<(Object, float)>();
-		class InvokeEntry { public MonoBehaviour owner; public string method; public float due, rate; }
+		class InvokeEntry { public MonoBehaviour owner; public string method; public float due; }
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		internal static int suspend;
@@ -85,8 +56,6 @@ namespace UnityEngine
 			get => dataPath ??= Path.Combine(Path.GetTempPath(), "engine-standin-data");
 			set => dataPath = value;
 		}
-		/// <summary>Set when the game calls Application.Quit.</summary>
-		public static bool QuitRequested { get; internal set; }
 
 		public static void Run(int frames, float deltaTime)
 		{
@@ -106,7 +75,6 @@ namespace UnityEngine
 			foreach (var b in snap)
 				if (b.live && !b.started) { b.started = true; Call(b, "Start"); }
 			foreach (var b in snap) if (b.live && b.started) Call(b, "FixedUpdate");
-			RunCoroutines(Coroutine.Wait.Fixed);
 			foreach (var b in snap) if (b.live && b.started) Call(b, "Update");
 			RunInvokes();
 			RunCoroutines(Coroutine.Wait.Frame);
@@ -124,9 +92,8 @@ namespace UnityEngine
 			scene.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); invokes.Clear();
 			suspend = 0;
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0f;
-			Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; Time.frameCount = 0;
+			Time.timeScale = 1f; Time.frameCount = 0;
 			FrameStarted = null;
-			QuitRequested = false;
 			PlayerPrefs.Unload();
 			Resources.ClearCache();
 		}
@@ -196,7 +163,7 @@ namespace UnityEngine
 
 		internal static void DestroyComponent(Component c)
 		{
-			if (c is Transform) { Debug.LogError("Destroying the Transform component is not allowed."); return; }
+			if (c is Transform) { Debug.LogError("A Transform is destroyed only with its object."); return; }
 			if (c is Behaviour b)
 			{
 				if (b.live) { b.live = false; Call(b, "OnDisable"); }
@@ -223,7 +190,7 @@ namespace UnityEngine
 			var m = Find(b.GetType(), message);
 			if (m == null || m.GetParameters().Length != 0) return;
 			var r = Invoke(b, m, null);
-			if (r is IEnumerator e && b is MonoBehaviour mb) StartCoroutine(mb, e, null);
+			if (r is IEnumerator e && b is MonoBehaviour mb) StartCoroutine(mb, e);
 		}
 
 		internal static object Send(MonoBehaviour target, string name, object arg)
@@ -248,32 +215,28 @@ namespace UnityEngine
 		}
 
 		// ---- invokes ----
-		internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float rate) =>
-			invokes.Add(new InvokeEntry { owner = mb, method = method, due = Time.time + delay, rate = rate });
-		internal static void CancelInvoke(MonoBehaviour mb, string method) =>
-			invokes.RemoveAll(i => i.owner == mb && (method == null || i.method == method));
-		internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-			invokes.Exists(i => i.owner == mb && (method == null || i.method == method));
+		internal static void AddInvoke(MonoBehaviour mb, string method, float delay) =>
+			invokes.Add(new InvokeEntry { owner = mb, method = method, due = Time.time + delay });
 		static void RunInvokes()
 		{
 			foreach (var i in invokes.ToArray())
 			{
 				if (!invokes.Contains(i) || i.due > Time.time) continue;
-				if (i.rate > 0f) i.due += i.rate; else invokes.Remove(i);
+				invokes.Remove(i);
 				if (i.owner != null) Send(i.owner, i.method, null);
 			}
 		}
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			if (routine == null) { Debug.LogError("Coroutine couldn't be started: routine is null."); return null; }
+			if (routine == null) { Debug.LogError("StartCoroutine: no routine."); return null; }
 			if (!owner.gameObject.Running)
 			{
-				Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
+				Debug.LogError($"StartCoroutine: '{owner.name}' is inactive.");
 				return null;
 			}
-			var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			var c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			Advance(c);
 			return c;
@@ -311,11 +274,9 @@ namespace UnityEngine
 			{
 				case WaitForSeconds w: c.wait = Coroutine.Wait.Seconds; c.until = Time.time + w.seconds; break;
 				case WaitForEndOfFrame _: c.wait = Coroutine.Wait.EndOfFrame; break;
-				case WaitForFixedUpdate _: c.wait = Coroutine.Wait.Fixed; break;
-				case CustomYieldInstruction _: c.wait = Coroutine.Wait.Custom; break;
 				case Coroutine co: c.wait = co.done ? Coroutine.Wait.Frame : Coroutine.Wait.Child; break;
 				case IEnumerator e:
-					var child = StartCoroutine(c.owner, e, null);
+					var child = StartCoroutine(c.owner, e);
 					c.waitOn = child;
 					if (child == null || child.done) c.wait = Coroutine.Wait.Frame;
 					else { c.wait = Coroutine.Wait.Child; child.parent = c; }
@@ -334,17 +295,8 @@ namespace UnityEngine
 				switch (c.wait)
 				{
 					case Coroutine.Wait.EndOfFrame: ready = phase == Coroutine.Wait.EndOfFrame; break;
-					case Coroutine.Wait.Fixed: ready = phase == Coroutine.Wait.Fixed && Time.frameCount > c.yieldFrame; break;
 					case Coroutine.Wait.Seconds: ready = phase == Coroutine.Wait.Frame && Time.frameCount > c.yieldFrame && Time.time >= c.until; break;
 					case Coroutine.Wait.Child: ready = phase == Coroutine.Wait.Frame && ((Coroutine)c.waitOn).done; break;
-					case Coroutine.Wait.Custom:
-						ready = false;
-						if (phase == Coroutine.Wait.Frame && Time.frameCount > c.yieldFrame)
-						{
-							try { ready = !((CustomYieldInstruction)c.waitOn).keepWaiting; }
-							catch (Exception e) { Debug.LogException(e); Stop(c); }
-						}
-						break;
 					default: ready = phase == Coroutine.Wait.Frame && Time.frameCount > c.yieldFrame; break;
 				}
 				if (ready && !c.done) Advance(c);

@@ -1,7 +1,6 @@
 // Stand-in for Unity's GameObject: name, layer, tag, active flag, components, path lookup.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -37,7 +36,6 @@ namespace UnityEngine
 		public bool activeInHierarchy => activeFlag && !dying && (xform.parent == null || xform.parent.gameObject.activeInHierarchy);
 		internal bool InScene => !xform.root.gameObject.assetRoot;
 		internal bool Running => activeInHierarchy && InScene && !destroyed;
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public void SetActive(bool value)
 		{
@@ -53,14 +51,8 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-		public Component AddComponent(Type type) => AddComponentCore(type, true);
-
-		internal Component AddComponentCore(Type type, bool required)
+		public Component AddComponent(Type type)
 		{
-			if (required)
-				foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-					foreach (var t in rc.types)
-						if (t != null && GetComponent(t) == null) AddComponentCore(t, true);
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform nt)
 			{
@@ -86,28 +78,15 @@ namespace UnityEngine
 		public T[] GetComponents<T>() => Collect<T>(false, true, false);
 		public T GetComponentInChildren<T>(bool includeInactive = false) { var a = Collect<T>(true, includeInactive, true); return a.Length > 0 ? a[0] : default; }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Collect<T>(true, includeInactive, false);
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
-		{
-			var list = new List<Component>();
-			CollectInto(list, type, true, includeInactive, true);
-			return list.Count > 0 ? list[0] : null;
-		}
-		public T GetComponentInParent<T>(bool includeInactive = false)
+		public T GetComponentInParent<T>()
 		{
 			for (var t = xform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy)
+				if (t.gameObject.activeInHierarchy)
 				{
 					var c = t.gameObject.GetComponent(typeof(T));
 					if (c != null) return (T)(object)c;
 				}
 			return default;
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			var list = new List<T>();
-			for (var t = xform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-			return list.ToArray();
 		}
 
 		T[] Collect<T>(bool children, bool includeInactive, bool first)
@@ -155,8 +134,7 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
-		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+		public static GameObject FindGameObjectWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			var list = new List<GameObject>();

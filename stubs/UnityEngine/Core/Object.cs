@@ -1,4 +1,4 @@
-// Stand-in for Unity's Object base class, Instantiate/Destroy and the serialization attributes.
+// Stand-in for Unity's Object base class, Instantiate/Destroy and the serialization attributes SerializeField and HideInInspector.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get => objName; set => objName = value; }
-		public int GetInstanceID() => instanceId;
 		public override string ToString() => $"{name} ({GetType().Name})";
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
 		public override int GetHashCode() => instanceId;
@@ -39,10 +38,7 @@ namespace UnityEngine
 			else if (obj is Component c) EngineLoop.DestroyComponent(c);
 			else obj.destroyed = true;
 		}
-		public static void DontDestroyOnLoad(Object target) { }
 
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-		public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
 		public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -57,20 +53,14 @@ namespace UnityEngine
 		}
 
 		// ---- Instantiate ----
-		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
-		public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, position, rotation);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) => Clone(original, parent, worldPositionStays, null, null);
+		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, position, rotation);
+		public static Object Instantiate(Object original) => Clone(original, null, null);
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation);
 
-		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
-			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (IsNull(original)) throw new ArgumentException("Instantiate: the original is null.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null)
 			{
@@ -92,17 +82,8 @@ namespace UnityEngine
 					if (pair.Key is Component c) ((Component)pair.Value).OnInstantiated(c);
 				clone.name = srcGo.name + "(Clone)";
 				Transform t = clone.transform, st = srcGo.transform;
-				if (parent != null && pos == null)
-				{
-					if (worldStays) { t.position = st.position; t.rotation = st.rotation; }
-					t.SetParent(parent, worldStays);
-				}
-				else
-				{
-					if (parent != null) t.SetParent(parent, false);
-					t.position = pos ?? st.position;
-					t.rotation = rot ?? st.rotation;
-				}
+				t.position = pos ?? st.position;
+				t.rotation = rot ?? st.rotation;
 			}
 			finally { EngineLoop.suspend--; }
 			EngineLoop.Refresh(clone);
@@ -119,7 +100,7 @@ namespace UnityEngine
 				if (c.destroyed) continue;
 				if (c is Transform st)
 				{
-					if (st.GetType() != typeof(Transform)) go.AddComponentCore(st.GetType(), false);
+					if (st.GetType() != typeof(Transform)) go.AddComponent(st.GetType());
 					map[st] = go.transform;
 					go.transform.localPosition = st.localPosition;
 					go.transform.localRotation = st.localRotation;
@@ -127,7 +108,7 @@ namespace UnityEngine
 				}
 				else
 				{
-					var nc = go.AddComponentCore(c.GetType(), false);
+					var nc = go.AddComponent(c.GetType());
 					if (c is Behaviour b) ((Behaviour)nc).enabledFlag = b.enabledFlag;
 					map[c] = nc;
 				}
@@ -181,20 +162,4 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	public abstract class PropertyAttribute : Attribute { }
-	public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-	public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-	public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-	public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute(float height = 8f) { this.height = height; } }
-	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
-	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute(int lines = 3) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute
-	{
-		public readonly Type[] types;
-		public RequireComponent(Type type) { types = new[] { type }; }
-		public RequireComponent(Type type, Type type2) { types = new[] { type, type2 }; }
-		public RequireComponent(Type type, Type type2, Type type3) { types = new[] { type, type2, type3 }; }
-	}
 }

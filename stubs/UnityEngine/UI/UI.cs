@@ -46,7 +46,7 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : MonoBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
+		public enum MovementType { Elastic = 1, Clamped }
 
 		public RectTransform content { get; set; }
 		public bool horizontal { get; set; } = true;
