@@ -264,13 +264,12 @@ public class BezierSpline : MonoBehaviour {
 	
 	public float Length(int samplePoints)
 	{
-		// Sums straight chords between samples at t = i/samplePoints for i below samplePoints. A
-		// samplePoints of zero runs no iterations and returns 0.
+		// Sums straight chords between samples at t = i/samplePoints for i from 0 to samplePoints.
 		float chunkSize = 1.0f / samplePoints;
 		float length = 0.0f;
 		Vector3? lastPoint = null;
 		 
-		for (int i = 0; i < samplePoints; i++) 
+		for (int i = 0; i <= samplePoints; i++) 
 		{
 			Vector3 point = GetPoint(chunkSize * i);
 			if (lastPoint.HasValue) length += Vector3.Distance(point, lastPoint.Value);

@@ -39,12 +39,12 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         storeBackgroundAnimator.gameObject.SetActive(true);
         storeBackgroundAnimator.Play("In");
 
-        // Listings are filled before the modal is activated, so they already hold their data when
-        // the In animation starts.
-        PopulateShelfModal(id);
-
         Animator modalAnimator = GameObject.Find("/WorldUI").transform.Find("DenominationModals/Modal" + id).GetComponent<Animator>();
         modalAnimator.gameObject.SetActive(true);
+
+        // Listings are filled once the modal is active, since GameObject.Find skips inactive
+        // objects, and before the In animation starts.
+        PopulateShelfModal(id);
         modalAnimator.Play("In");
 
         while (!modalAnimator.GetCurrentAnimatorStateInfo(0).IsName("In")) yield return 0;

@@ -420,13 +420,13 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
     /// <returns></returns>
     public IPromise DisplayCostumeTimer()
     {
-        var timer = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer/Controller").GetComponent<CostumeTimerController>();
+        var timer = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer").transform.Find("Controller").GetComponent<CostumeTimerController>();
         timer.Show();
         return Promise.Resolved();
     }
     public IPromise HideCostumeTimer()
     {
-        var timer = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer/Controller").GetComponent<CostumeTimerController>();
+        var timer = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer").transform.Find("Controller").GetComponent<CostumeTimerController>();
         timer.Hide();
         return Promise.Resolved();
     }

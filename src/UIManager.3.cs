@@ -440,7 +440,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
                 // attempt to award
                 CostumeTimer controller = new EvmeLor.CostumeTimer();
-                CostumeTimerController costumeController = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer/Controller").GetComponent<CostumeTimerController>();
+                CostumeTimerController costumeController = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer").transform.Find("Controller").GetComponent<CostumeTimerController>();
                 roll = PrizeEngine.Roll(StatsManager.instance.packagePoints, StatsManager.instance.peachesFed, controller, GoodsManager.Instance);
 
                 // disable per design spec that means if you have an upsell prize "now", but get the costume prize instead, you lose that header reward

@@ -462,7 +462,7 @@ using Logger = EvmeLor.Logger;
                     StatsManager.instance.GiftHiddenPoints(offer, tier);
                 })
                 .Then(() => {
-                    var countdownController = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer/Controller").GetComponent<CostumeTimerController>();
+                    var countdownController = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer").transform.Find("Controller").GetComponent<CostumeTimerController>();
                     countdownController.PeachFed();
                 })
                 .ThenAll(() => new IPromise[] {

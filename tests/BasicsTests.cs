@@ -24,7 +24,7 @@ public class BasicsTests : GameTest
 		Assert.Equal(2, spline.CurveCount);
 		Assert.Equal(new Vector3(4f, 10f, 0f), spline.GetPoint(0.5f));
 		Assert.Equal(new Vector3(7f, 10f, 0f), spline.GetPoint(1f));
-		Assert.Equal(4.5f, spline.Length(4), 3);
+		Assert.Equal(6f, spline.Length(4), 3);
 	}
 
 	[Fact]
