@@ -117,37 +117,35 @@ static class StoreScene
 	}
 }
 
-/// <summary>A store the tests hand in: it answers every purchase paid, or never answers at all.</summary>
-class TestStore : IStore
+/// <summary>A store the tests hand in: unpaid until Paid is set, and owning what Owned names.</summary>
+class TestStore : StoreStandIn
 {
-	public bool Answers = true;
-	public List<string> Owned = new List<string>();
+	public bool Paid;
+	public string[] Owned = { };
 
-	public void Purchase(string productId, Action<bool> onFinished)
+	protected override void Answer(Product product)
 	{
-		if (Answers)
-			onFinished(true);
+		if (Paid)
+			listener.ProcessPurchase(new PurchaseEventArgs(product));
+		else
+			base.Answer(product);
 	}
 
-	public void Restore(Action<bool, List<string>> onFinished)
+	public override void RestoreTransactions(Action<bool> callback)
 	{
-		onFinished(true, Owned);
+		foreach (var id in Owned)
+			products.WithID(id).hasReceipt = true;
+		base.RestoreTransactions(callback);
 	}
 }
 
 public class StoreTests : GameTest
 {
-	readonly IStore _unpaid = UnityPurchasing.Store;
-
-	public override void Dispose()
-	{
-		UnityPurchasing.Store = _unpaid;
-		base.Dispose();
-	}
-
 	[Fact]
-	public void CostumeUnlocksOnlyWhenPaidForOrRestored()
+	public void CostumeIsBoughtByItsProductIdUnlockedAndSavedOnlyWhenPaidAndRestoredWhenOwned()
 	{
+		var store = new TestStore { Owned = new[] { "monarchcost" } };
+		StoreStandIn.Current = store;
 		StoreScene.Overlay();
 		StoreScene.Goods(0);
 		StoreScene.Make("UI Camera (Overlay)/Canvas", typeof(Canvas));
@@ -179,12 +177,12 @@ public class StoreTests : GameTest
 
 		StoreScene.Click(use);
 		Frames(100);
+		Assert.Equal(new[] { "hockeycost" }, store.Requested);
 		Assert.False(GoodsManager.IsCostumeUnlocked(hockey));
 		StoreScene.Answer("\nPurchase Failed!");
 		Frames(100);
 
-		var store = new TestStore { Owned = { "monarchcost" } };
-		UnityPurchasing.Store = store;
+		store.Paid = true;
 		StoreScene.Click(use);
 		Frames(100);
 		Assert.False(GoodsManager.IsCostumeUnlocked(hockey));
@@ -198,6 +196,9 @@ public class StoreTests : GameTest
 		Frames(100);
 		Assert.True(GoodsManager.IsCostumeUnlocked(CostumeDataManager.GetCostumeFromProductId("monarchcost")));
 		Assert.NotNull(StoreScene.Shown("Restore Complete!"));
+
+		EngineLoop.Reset();
+		Assert.Equal(new[] { GoodType.GIBLETCLASSIC, GoodType.HOCKEYCOST, GoodType.MONARCHCOST }, StoreScene.Goods(0).OwnedCostumes.Select(c => c.Type));
 	}
 
 	[Fact]
@@ -253,8 +254,10 @@ public class StoreTests : GameTest
 	}
 
 	[Fact]
-	public void CoinPackFromTheShelfIsCreditedOnlyWhenPaid()
+	public void CoinPackFromTheShelfIsBoughtByItsProductIdAndCreditedOnlyWhenPaid()
 	{
+		var store = new TestStore();
+		StoreStandIn.Current = store;
 		StoreScene.Overlay();
 		var pack = new Good("Pile", GoodType.COINPKG01, 500, 99, false, "", "");
 		StoreScene.Goods(100, pack);
@@ -270,10 +273,11 @@ public class StoreTests : GameTest
 
 		UIManager.OnPurchaseClicked("COINPKG01");
 		Frames(100);
+		Assert.Equal(new[] { "coinpkg01" }, store.Requested);
 		Assert.Equal(100u, GoodsManager.GetCurrencyAmount());
 		Assert.NotNull(StoreScene.Shown("\nPurchase Failed!"));
 
-		UnityPurchasing.Store = new TestStore();
+		store.Paid = true;
 		UIManager.OnPurchaseClicked("COINPKG01");
 		Frames(100);
 		Assert.Equal(600u, GoodsManager.GetCurrencyAmount());

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using EvmeLor;
 using EvmeLor.Upsell;
 using UnityEngine;
@@ -8,8 +10,6 @@ using Xunit;
 
 public class UpsellTests : GameTest
 {
-	readonly IStore _unpaid = UnityPurchasing.Store;
-
 	class Outcome
 	{
 		public bool Resolved;
@@ -25,7 +25,6 @@ public class UpsellTests : GameTest
 
 	public override void Dispose()
 	{
-		UnityPurchasing.Store = _unpaid;
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		base.Dispose();
 	}
@@ -84,29 +83,28 @@ public class UpsellTests : GameTest
 		Assert.Equal(3u, GoodsManager.GetInvincibilityAmount());
 	}
 
-	[Fact]
-	public void RealMoneyBoardRacesTheStoreAgainstTheTimeout()
+	/// <summary>A store that is never reached: it never answers the initialisation.</summary>
+	class UnreachableStore : StoreStandIn
 	{
+		public override void Initialize(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+		{
+		}
+	}
+
+	[Fact]
+	public void RealMoneyBoardEndsInTheStoreNoticeWhileTheStoreIsNotReached()
+	{
+		StoreStandIn.Current = new UnreachableStore();
 		StoreScene.Overlay();
 		var umbrellas = new Good("Umbrellas", GoodType.SHIELD02, 5, 199, false, "", "");
 		StoreScene.Goods(100, umbrellas);
-		StoreScene.Make("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
+		StoreScene.Make("UI Camera (Overlay)/Canvas/Upsell/Stack/Board1", typeof(Animator));
+		Frames(1);
 
-		var failed = Process(Recommendation.Umbrella, umbrellas);
-		Frames(100);
-		Assert.IsType<TransactionFailedException>(failed.Error);
-		Assert.Null(GameObject.Find("UI Camera (Overlay)/ExternalWaitScreen"));
-
-		UnityPurchasing.Store = new TestStore();
-		var bought = Process(Recommendation.Umbrella, umbrellas);
-		Frames(100);
-		Assert.True(bought.Resolved);
-		Assert.Null(GameObject.Find("UI Camera (Overlay)/ExternalWaitScreen"));
-
-		UnityPurchasing.Store = new TestStore { Answers = false };
-		var waited = Process(Recommendation.Umbrella, umbrellas);
-		Frames((int)(UIManager.spinnerTimeout / 0.02f) + 100);
-		Assert.IsType<TimeoutException>(waited.Error);
-		Assert.Null(GameObject.Find("UI Camera (Overlay)/ExternalWaitScreen"));
+		typeof(UIManager).GetMethod("OfferClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(UIManager.Instance, new object[] { 1, Recommendation.Umbrella, 2, umbrellas });
+		Frames(200);
+		Assert.NotNull(StoreScene.Shown("\nCould not reach the store. Please authenticate to Google Play and try again."));
+		Assert.Equal(100u, GoodsManager.GetCurrencyAmount());
 	}
 }

@@ -1,59 +1,124 @@
 using System;
+using System.Linq;
 using RSG;
 using UnityEngine.Purchasing;
 
 namespace EvmeLor.Store
 {
-	/// <summary>
-	/// Real-money purchases of costumes and coin packs through the platform store. Product ids are
-	/// the GoodType names in lower case.
-	/// </summary>
-	public class IAPManager
-	{
-		public static event Action<bool> RestoreTransactionsFinished;
-		public static event Action<Costume> CostumePurchased;
+    /// <summary>
+    /// Real-money purchases of coin packs and costumes through Unity IAP. The first IAPManager made
+    /// connects to the store; every one shares that connection and the purchase under way.
+    /// </summary>
+    public class IAPManager : IStoreListener
+    {
+        public static event Action<bool> RestoreTransactionsFinished;
+        public static event Action<Costume> CostumePurchased;
 
-		/// <summary>
-		/// Resolves once the store reports the product paid for, raising CostumePurchased first when
-		/// it is a costume. Any other answer rejects with TransactionFailedException.
-		/// </summary>
-		public IPromise BuyProductID(string productId)
-		{
-			var promise = new Promise();
-			Logger.Log("Purchasing product {0}", productId);
+        private static bool _initialising;
+        private static IStoreController _controller;
+        private static IExtensionProvider _extensions;
+        private static Promise _purchase;
 
-			UnityPurchasing.Store.Purchase(productId, paid =>
-			{
-				if (!paid)
-				{
-					promise.Reject(new TransactionFailedException());
-					return;
-				}
+        /// <summary>
+        /// The products are the coin packs (GoodType names in lower case) and the costumes.
+        /// </summary>
+        public IAPManager()
+        {
+            if (_initialising)
+            {
+                return;
+            }
+            _initialising = true;
 
-				var costume = CostumeDataManager.GetCostumeFromProductId(productId);
-				if (costume != null && CostumePurchased != null)
-				{
-					CostumePurchased(costume);
-				}
-				promise.Resolve();
-			});
-			return promise;
-		}
+            var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+            foreach (var name in Enum.GetNames(typeof(GoodType)).Where(n => n.Contains("COINPKG")))
+            {
+                builder.AddProduct(name.ToLower(), ProductType.Consumable);
+            }
+            foreach (var costume in CostumeDataManager.Costumes.Where(c => c.ProductID != string.Empty))
+            {
+                builder.AddProduct(costume.ProductID, ProductType.NonConsumable);
+            }
+            UnityPurchasing.Initialize(this, builder);
+        }
 
-		/// <summary>
-		/// Unlocks every costume the store says is owned, then reports whether the restore succeeded.
-		/// </summary>
-		public void RestorePurchases()
-		{
-			UnityPurchasing.Store.Restore((succeeded, productIds) =>
-			{
-				GoodsManager.RestoreCostumes(productIds);
+        public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+        {
+            Logger.Log("Store initialised");
+            _controller = controller;
+            _extensions = extensions;
+        }
 
-				if (RestoreTransactionsFinished != null)
-				{
-					RestoreTransactionsFinished(succeeded);
-				}
-			});
-		}
-	}
+        public void OnInitializeFailed(InitializationFailureReason error)
+        {
+            Logger.LogWarning("Store initialisation failed: {0}", error);
+        }
+
+        /// <summary>
+        /// Resolves once the store reports the product paid for. Rejects with
+        /// StockUnavailableException when the store is not ready or does not sell the product, and
+        /// with TransactionFailedException when the purchase fails.
+        /// </summary>
+        public IPromise BuyProductID(string productId)
+        {
+            var product = _controller == null ? null : _controller.products.WithID(productId);
+            if (product == null || !product.availableToPurchase)
+            {
+                Logger.LogWarning("Product {0} is not available", productId);
+                return Promise.Rejected(new StockUnavailableException());
+            }
+
+            Logger.Log("Purchasing product {0}", productId);
+            var purchase = _purchase = new Promise();
+            _controller.InitiatePurchase(product);
+            return purchase;
+        }
+
+        /// <summary>
+        /// Raises CostumePurchased first when the product is a costume.
+        /// </summary>
+        public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+        {
+            var costume = CostumeDataManager.GetCostumeFromProductId(e.purchasedProduct.definition.id);
+            if (costume != null && CostumePurchased != null)
+            {
+                CostumePurchased(costume);
+            }
+            _purchase.Resolve();
+            return PurchaseProcessingResult.Complete;
+        }
+
+        public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+        {
+            Logger.LogWarning("Purchase of {0} failed: {1}", product.definition.id, reason);
+            _purchase.Reject(new TransactionFailedException());
+        }
+
+        /// <summary>
+        /// Unlocks every costume the store reports as owned, then reports whether the restore
+        /// succeeded. A store not yet reached fails the restore.
+        /// </summary>
+        public void RestorePurchases()
+        {
+            if (_extensions == null)
+            {
+                FinishRestore(false);
+                return;
+            }
+
+            _extensions.GetExtension<IGooglePlayStoreExtensions>().RestoreTransactions(succeeded =>
+            {
+                GoodsManager.RestoreCostumes(_controller.products.all.Where(p => p.hasReceipt).Select(p => p.definition.id).ToList());
+                FinishRestore(succeeded);
+            });
+        }
+
+        private static void FinishRestore(bool succeeded)
+        {
+            if (RestoreTransactionsFinished != null)
+            {
+                RestoreTransactionsFinished(succeeded);
+            }
+        }
+    }
 }
