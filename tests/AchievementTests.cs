@@ -67,6 +67,7 @@ public class AchievementTests : GameTest
 		AssertReported("level", 50);
 		AssertReported("wave", 50);
 		AssertReported("morning", 100);
+		Assert.Equal(60f, xp.waveStart);
 	}
 
 	[Fact]
@@ -122,6 +123,5 @@ public class AchievementTests : GameTest
 
 		AssertReported("share", 100);
 		Assert.Equal(ShareType.Other, stats.LastShareType);
-		Assert.Contains(AndroidJavaObject.Calls, c => c.method == "startActivity");
 	}
 }

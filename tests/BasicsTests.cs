@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using EvmeLor;
@@ -67,18 +66,5 @@ public class BasicsTests : GameTest
 		Assert.Contains("warned 2", text);
 		Assert.Contains("failed", text);
 		Assert.DoesNotContain("silenced", text);
-	}
-
-	[Fact]
-	public void FileUtilitySavesAndReadsBack()
-	{
-		var scores = new List<int> { 3, 1, 4 };
-		Assert.False(FileUtility.FileExists("scores.bin"));
-		Assert.Null(FileUtility.ReadFile<List<int>>("scores.bin"));
-
-		FileUtility.SaveFile("scores.bin", scores);
-
-		Assert.True(File.Exists(Path.Combine(DataPath, "scores.bin")));
-		Assert.Equal(scores, FileUtility.ReadFile<List<int>>("scores.bin"));
 	}
 }

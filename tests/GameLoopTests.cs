@@ -309,6 +309,7 @@ public class GameLoopTests : GameTest
 		game.SaveSession();
 		Assert.Equal(score, StatsManager.instance.highScore);
 		Assert.Equal(score, StatsManager.instance.scoreAllTime);
+		Assert.Contains(((long)(score * 1000), LeaderboardConstants.HIGH_SCORE), Social.ReportedScores);
 		Assert.Equal(3u, GoodsManager.GetAmount(FileUtility.ReadFile<List<Good>>("inventory.sig0"), GoodType.COINPKG00));
 
 		game.ResetScene();

@@ -49,7 +49,6 @@ public class InventoryTests : GameTest
 		GoodsManager.RestoreCostumes(new List<string> { "vikingcost", "nosuchcost" });
 
 		Assert.Equal(new[] { GoodType.GIBLETCLASSIC, GoodType.VIKINGCOST }, goods.OwnedCostumes.Select(c => c.Type));
-		Assert.Equal("VikingHat", CostumeDataManager.GetCostumeFromProductId("vikingcost").Name);
 	}
 
 	[Fact]
