@@ -66,7 +66,8 @@ public class GameLoopTests : GameTest
 		return GameObject.Find("/GameLoop").GetComponent<GameLoop>();
 	}
 
-	static void CoinPrefab()
+	/// <summary>The coin prefab as LootManager loads it.</summary>
+	internal static void CoinPrefab()
 	{
 		var coin = StoreScene.Prefab("Currency/Coin", typeof(UnityEngine.Object));
 		StoreScene.Make(coin, "Sound/Spawn", typeof(AudioSource));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using EvmeLor;
 using EvmeLor.UI;
 using Facebook.Unity;
@@ -262,9 +263,9 @@ public class GameplayServicesTests : GameTest
 		pool.baseDifficulty = AnimationCurve.Linear(0f, 0f, 100f, 10f);
 		pool.dropOdds = new[] {
 			AnimationCurve.Linear(0f, 4.5f, 100f, 0.5f),
-			AnimationCurve.Constant(0f, 100f, 0f),
+			AnimationCurve.Linear(0f, 0f, 100f, 0f),
 			AnimationCurve.Linear(0f, 0.5f, 100f, 4.5f),
-			AnimationCurve.Constant(0f, 100f, 0.9f),
+			AnimationCurve.Linear(0f, 0.9f, 100f, 0.9f),
 		};
 		return xp;
 	}
@@ -307,11 +308,7 @@ public class GameplayServicesTests : GameTest
 	/// <summary>The coin prefab as LootManager loads it, and the loot manager beside an XPManager.</summary>
 	static LootManager Loot()
 	{
-		var coin = StoreScene.Prefab("Currency/Coin", typeof(UnityEngine.Object));
-		foreach (var type in new[] { typeof(Animator), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Currency) })
-			coin.AddComponent(type);
-		StoreScene.Make(coin, "Sound/Spawn", typeof(AudioSource));
-		StoreScene.Make(coin, "Sound/Collect", typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip { length = 0.5f };
+		GameLoopTests.CoinPrefab();
 		return StoreScene.Make("XP", typeof(XPManager), typeof(LootManager)).GetComponent<LootManager>();
 	}
 
@@ -333,10 +330,13 @@ public class GameplayServicesTests : GameTest
 		var coin = LootManager.InstantiateCurrency(Vector3.zero);
 		var anvil = StoreScene.Make("Anvil", typeof(CircleCollider2D));
 		anvil.layer = LayerMask.NameToLayer("Prop");
-		coin.SendMessage("OnTriggerEnter2D", anvil.GetComponent<Collider2D>());
+		// The physics engine's part: a collider running into the coin triggers it.
+		var trigger = typeof(Currency).GetMethod("OnTriggerEnter2D", BindingFlags.NonPublic | BindingFlags.Instance);
+		Action<GameObject> touch = other => trigger.Invoke(coin.GetComponent<Currency>(), new object[] { other.GetComponent<Collider2D>() });
+		touch(anvil);
 		Assert.Equal(10u, GoodsManager.GetCurrencyAmount());
 
-		coin.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
+		touch(player);
 		Assert.Equal(11u, GoodsManager.GetCurrencyAmount());
 		Assert.Equal((1u, 1u, 1ul), (stats.currencyCurrent, stats.currencyWave, stats.currencyCollected));
 		Assert.False(coin.activeSelf);
@@ -344,8 +344,8 @@ public class GameplayServicesTests : GameTest
 
 		// A dead player collects nothing.
 		coin = LootManager.InstantiateCurrency(Vector3.zero);
-		player.SendMessage("OnTriggerEnter2D", anvil.GetComponent<Collider2D>());
-		coin.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
+		player.GetComponent<Player>().OnTriggerEnter2D(anvil.GetComponent<Collider2D>());
+		touch(player);
 		Assert.Equal(11u, GoodsManager.GetCurrencyAmount());
 		Assert.True(coin.activeSelf);
 	}
@@ -454,7 +454,7 @@ public class GameplayServicesTests : GameTest
 		Transform camera = Camera.main.transform;
 		Vector3 origin = camera.position;
 
-		player.SendMessage("OnTriggerEnter2D", cow.GetComponent<Collider2D>());
+		player.GetComponent<Player>().OnTriggerEnter2D(cow.GetComponent<Collider2D>());
 		player.GetComponent<Player>().Die();
 		float furthest = 0f;
 		for (int i = 0; i < 12; i++, Frames(1))

@@ -106,7 +106,8 @@ static class StoreScene
 	/// <summary>The shown text with this content, or null.</summary>
 	public static TextMeshProUGUI Shown(string text)
 	{
-		return UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().FirstOrDefault(t => t.text == text);
+		return new[] { "/Main Camera", "/UI Camera (Overlay)", "/WorldUI" }.Select(GameObject.Find).Where(root => root != null)
+			.SelectMany(root => root.GetComponentsInChildren<TextMeshProUGUI>()).FirstOrDefault(t => t.text == text);
 	}
 
 	/// <summary>Clicks a button of the notice whose heading shows the text.</summary>

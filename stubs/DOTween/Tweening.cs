@@ -10,7 +10,7 @@ namespace DG.Tweening
 {
 	public delegate void TweenCallback();
 
-	public enum Ease { Linear, InBack, OutBack }
+	public enum Ease { OutQuad, InBack, OutBack }
 
 	public class Tweener
 	{
@@ -22,7 +22,8 @@ namespace DG.Tweening
 		readonly float end, duration;
 		float start, elapsed, delay;
 		bool started;
-		Ease ease = Ease.Linear;
+		// DOTween's default ease.
+		Ease ease = Ease.OutQuad;
 		TweenCallback onComplete;
 
 		internal Tweener(UnityEngine.Object target, Func<float> getter, Action<float> setter, float end, float duration)
@@ -77,7 +78,7 @@ namespace DG.Tweening
 			{
 				case Ease.InBack: return t * t * ((s + 1f) * t - s);
 				case Ease.OutBack: t -= 1f; return t * t * ((s + 1f) * t + s) + 1f;
-				default: return t;
+				default: return t * (2f - t);
 			}
 		}
 	}

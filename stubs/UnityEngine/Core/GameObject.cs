@@ -108,13 +108,6 @@ namespace UnityEngine
 				}
 		}
 
-		public void SendMessage(string methodName, object value = null)
-		{
-			if (!activeInHierarchy) return;
-			foreach (var c in components.ToArray())
-				if (c is MonoBehaviour mb && !c.destroyed) EngineLoop.Send(mb, methodName, value);
-		}
-
 		public static GameObject Find(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return null;

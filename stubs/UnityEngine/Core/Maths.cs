@@ -184,8 +184,9 @@ namespace UnityEngine
 		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
-	// The game only makes the straight-line curves of Linear and Constant, so keys (in time order) are
-	// joined by straight lines; the curve is clamped outside them.
+	// The game makes no curves: its curves come from the inspector, which the host and the tests fill with
+	// the straight lines of Linear. So keys (in time order) are joined by straight lines; the curve is
+	// clamped outside them.
 	[Serializable]
 	public class AnimationCurve
 	{
@@ -205,7 +206,5 @@ namespace UnityEngine
 
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
 			new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-			new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 	}
 }

@@ -39,19 +39,6 @@ namespace UnityEngine
 			else obj.destroyed = true;
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			var found = new List<Object>();
-			foreach (var go in EngineLoop.SceneObjects())
-			{
-				if (!go.activeInHierarchy || !go.InScene) continue;
-				if (type.IsInstanceOfType(go)) found.Add(go);
-				foreach (var c in go.components) if (type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
-			}
-			return found.ToArray();
-		}
-
 		// ---- Instantiate ----
 		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, position, rotation);
