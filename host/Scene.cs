@@ -124,12 +124,19 @@ public static class Scene
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string path, params Type[] components)
+	/// <summary>Finds or makes each object along the path from the scene roots, and adds the components it lacks.</summary>
+	public static GameObject Child(string path, params Type[] components)
 	{
-		Transform at = parent.transform;
+		return Child(null, path, components);
+	}
+
+	/// <summary>Finds or makes each object along the path under parent (from the scene roots without one), and adds the components it lacks.</summary>
+	public static GameObject Child(GameObject parent, string path, params Type[] components)
+	{
+		Transform at = parent == null ? null : parent.transform;
 		foreach (var name in path.Split('/'))
 		{
-			Transform next = at.Find(name);
+			Transform next = at != null ? at.Find(name) : GameObject.Find("/" + name) != null ? GameObject.Find("/" + name).transform : null;
 			if (next == null)
 			{
 				next = new GameObject(name).transform;
@@ -138,7 +145,8 @@ public static class Scene
 			at = next;
 		}
 		foreach (var type in components)
-			at.gameObject.AddComponent(type);
+			if (at.GetComponent(type) == null)
+				at.gameObject.AddComponent(type);
 		return at.gameObject;
 	}
 

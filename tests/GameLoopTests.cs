@@ -45,23 +45,23 @@ public class GameLoopTests : GameTest
 	{
 		// The wait screen prefab is saved inactive; UIManager parents a copy under the main camera at once.
 		var wait = StoreScene.Prefab("UI/ExternalWaitScreen");
-		StoreScene.Make(wait, "OverlayBackground");
+		Scene.Child(wait, "OverlayBackground");
 		wait.SetActive(false);
 		Scene.Build();
 		GameObject.Find("/Player").layer = LayerMask.NameToLayer("Player");
-		StoreScene.Make(Canvas + "Costumes", typeof(Animator));
-		StoreScene.Make(Canvas + "Costumes/Button", typeof(Button));
-		StoreScene.Make(Canvas + "Wallet/Button/Text", typeof(TextMeshProUGUI));
+		Scene.Child(Canvas + "Costumes", typeof(Animator));
+		Scene.Child(Canvas + "Costumes/Button", typeof(Button));
+		Scene.Child(Canvas + "Wallet/Button/Text", typeof(TextMeshProUGUI));
 		foreach (var power in new[] { "Invincible", "Shield" })
 		{
-			StoreScene.Make(Canvas + "Powerups/" + power, typeof(Button));
-			StoreScene.Make(Canvas + "Powerups/" + power + "/Background", typeof(Animator));
+			Scene.Child(Canvas + "Powerups/" + power, typeof(Button));
+			Scene.Child(Canvas + "Powerups/" + power + "/Background", typeof(Animator));
 		}
 		foreach (var radial in new[] { "LeftRadial", "RightRadial" })
-			StoreScene.Make(Elements + "MovementTutorial/" + radial + "/Current", typeof(Image));
-		StoreScene.Make("WorldUI/StoreScreen0").SetActive(false);
-		StoreScene.Make("WorldUI/StoreScreen1").SetActive(false);
-		StoreScene.Make("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer));
+			Scene.Child(Elements + "MovementTutorial/" + radial + "/Current", typeof(Image));
+		Scene.Child("WorldUI/StoreScreen0").SetActive(false);
+		Scene.Child("WorldUI/StoreScreen1").SetActive(false);
+		Scene.Child("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer));
 		CoinPrefab();
 		return GameObject.Find("/GameLoop").GetComponent<GameLoop>();
 	}
@@ -70,9 +70,9 @@ public class GameLoopTests : GameTest
 	internal static void CoinPrefab()
 	{
 		var coin = StoreScene.Prefab("Currency/Coin", typeof(UnityEngine.Object));
-		StoreScene.Make(coin, "Sound/Spawn", typeof(AudioSource));
+		Scene.Child(coin, "Sound/Spawn", typeof(AudioSource));
 		Add(coin, typeof(Animator), typeof(Rigidbody2D), typeof(CircleCollider2D));
-		StoreScene.Make(coin, "Sound/Collect", typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
+		Scene.Child(coin, "Sound/Collect", typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
 		coin.AddComponent<Currency>();
 	}
 
@@ -109,7 +109,7 @@ public class GameLoopTests : GameTest
 			Hazard(StoreScene.Prefab("Props/" + name));
 		foreach (var side in new[] { "Left", "Right" })
 			if (GameObject.Find("/Level/GroundForeground/RockMonster" + side) == null)
-				Hazard(StoreScene.Make("Level/GroundForeground/RockMonster" + side)).GetComponent<Animator>().Play("Idle");
+				Hazard(Scene.Child("Level/GroundForeground/RockMonster" + side)).GetComponent<Animator>().Play("Idle");
 	}
 
 	static GameObject Hazard(GameObject go)
@@ -117,7 +117,7 @@ public class GameLoopTests : GameTest
 		go.layer = LayerMask.NameToLayer("Prop");
 		Add(go, typeof(Animator), typeof(Rigidbody2D), typeof(CircleCollider2D));
 		foreach (var sound in new[] { "Falling", "HitGround", "HitGiblet" })
-			StoreScene.Make(go, "SFX/" + sound, typeof(AudioSource));
+			Scene.Child(go, "SFX/" + sound, typeof(AudioSource));
 		go.AddComponent<Prop>();
 		return go;
 	}
@@ -130,12 +130,12 @@ public class GameLoopTests : GameTest
 		var camera = GameObject.Find("/Main Camera");
 		camera.AddComponent<Animator>();
 		foreach (var track in new[] { "One", "Two" })
-			StoreScene.Make(camera, "Soundtracks/Play/" + track, typeof(AudioSource));
-		StoreScene.Make(Elements + "Progress/Radial", typeof(Animator));
+			Scene.Child(camera, "Soundtracks/Play/" + track, typeof(AudioSource));
+		Scene.Child(Elements + "Progress/Radial", typeof(Animator));
 		foreach (var fill in new[] { "Current", "Next" })
-			StoreScene.Make(Elements + "Progress/Radial/" + fill, typeof(Image));
+			Scene.Child(Elements + "Progress/Radial/" + fill, typeof(Image));
 		foreach (var part in new[] { "Min", "MinDelimiter", "Seconds", "Milliseconds" })
-			StoreScene.Make(Elements + "Score/Text/Score/" + part, typeof(TextMeshProUGUI));
+			Scene.Child(Elements + "Score/Text/Score/" + part, typeof(TextMeshProUGUI));
 		GameObject.Find("/Props").AddComponent<Collider>().bounds = new Bounds(Vector3.zero, new Vector3(16f, 1f, 1f));
 		Hazards();
 		Frames(1);
@@ -264,11 +264,11 @@ public class GameLoopTests : GameTest
 		Round(59, () =>
 		{
 			foreach (var part in new[] { "Progress/Flare", "LevelUp" })
-				StoreScene.Make(Elements + part, typeof(Animator)).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+				Scene.Child(Elements + part, typeof(Animator)).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
 			foreach (var sound in new[] { "Hallelujah", "Fart", "Woosh", "Ding" })
-				StoreScene.Make(Elements + "LevelUp/Sound/" + sound, typeof(AudioSource));
+				Scene.Child(Elements + "LevelUp/Sound/" + sound, typeof(AudioSource));
 			foreach (var text in new[] { "LevelUp/Amount", "Progress/Level", "Progress/Gain" })
-				StoreScene.Make(Elements + text, typeof(TextMeshProUGUI));
+				Scene.Child(Elements + text, typeof(TextMeshProUGUI));
 		});
 		var animator = GameLoop.player.GetComponent<Animator>();
 
@@ -324,7 +324,7 @@ public class GameLoopTests : GameTest
 	[Fact]
 	public void PoolReusesAReturnedHazardOfItsTypeAndClearsThemAll()
 	{
-		StoreScene.Make("Props").transform.position = new Vector3(0f, 6f, 0f);
+		Scene.Child("Props").transform.position = new Vector3(0f, 6f, 0f);
 		Hazards();
 		var rock = GameObject.Find("/Level/GroundForeground/RockMonsterLeft");
 		rock.GetComponent<Animator>().SetBool("isTaunting", true);
@@ -409,7 +409,7 @@ public class GameLoopTests : GameTest
 	[Fact]
 	public void RockMonstersComeOnlyWhenIdleAndALandedHazardPaysCoinsOnlyWhileThePlayerLives()
 	{
-		StoreScene.Make("Props");
+		Scene.Child("Props");
 		Hazards();
 		Assert.Equal(PropType.RockMonster, PoolManager.GetEnemy(PropType.RockMonster).GetComponent<Prop>().type);
 		foreach (var side in new[] { "Left", "Right" })

@@ -24,7 +24,7 @@ public class GameplayServicesTests : GameTest
 
 	static StatsManager Stats()
 	{
-		return StoreScene.Make("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
+		return Scene.Child("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
 	}
 
 	// ---- touch input ----
@@ -40,9 +40,9 @@ public class GameplayServicesTests : GameTest
 	static GameObject InputScene()
 	{
 		Screen.width = 1000;
-		StoreScene.Make("Core/EventSystem", typeof(EventSystem));
-		StoreScene.Make("Input", typeof(InputManager));
-		var store = StoreScene.Make("WorldUI/StoreScreen0");
+		Scene.Child("Core/EventSystem", typeof(EventSystem));
+		Scene.Child("Input", typeof(InputManager));
+		var store = Scene.Child("WorldUI/StoreScreen0");
 		store.SetActive(false);
 		return store;
 	}
@@ -83,7 +83,7 @@ public class GameplayServicesTests : GameTest
 	{
 		LocalNotification.Scheduled.Clear();
 		Stats();
-		var notifications = StoreScene.Make("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
+		var notifications = Scene.Child("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
 		notifications.RegisterForNotifications();
 		Frames(1);
 		Assert.True(notifications.IsRegistered);
@@ -103,7 +103,7 @@ public class GameplayServicesTests : GameTest
 	{
 		LocalNotification.Scheduled.Clear();
 		var stats = Stats();
-		var notifications = StoreScene.Make("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
+		var notifications = Scene.Child("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
 		DateTime noon = DateTime.Now.Date.AddDays(1).AddHours(12);
 		Frames(3);
 		notifications.AddNotification("Not opted in", "", noon);
@@ -113,7 +113,7 @@ public class GameplayServicesTests : GameTest
 		stats.OptInForNotifications(true);
 		EngineLoop.Reset();
 		Stats();
-		notifications = StoreScene.Make("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
+		notifications = Scene.Child("Core/Notifications", typeof(NotificationManager)).GetComponent<NotificationManager>();
 		Frames(2);
 		Assert.True(notifications.IsRegistered);
 		notifications.AddNotification("Past", "", DateTime.Now.Date.AddDays(-1).AddHours(12));
@@ -136,12 +136,12 @@ public class GameplayServicesTests : GameTest
 	{
 		FB.LoggedEvents.Clear();
 		StoreScene.Overlay();
-		StoreScene.Make("WorldUI", typeof(Canvas));
+		Scene.Child("WorldUI", typeof(Canvas));
 		StoreScene.Goods(coins);
-		StoreScene.Make("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
-		StoreScene.Make("Game", typeof(GameLoop));
-		StoreScene.Make("XP", typeof(XPManager)).GetComponent<XPManager>().PlayerLevelStart = level;
-		return StoreScene.Make("Core", typeof(AdManager)).GetComponent<AdManager>();
+		Scene.Child("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
+		Scene.Child("Game", typeof(GameLoop));
+		Scene.Child("XP", typeof(XPManager)).GetComponent<XPManager>().PlayerLevelStart = level;
+		return Scene.Child("Core", typeof(AdManager)).GetComponent<AdManager>();
 	}
 
 	[Fact]
@@ -202,14 +202,14 @@ public class GameplayServicesTests : GameTest
 
 	static AudioSource Track(string path, float length)
 	{
-		var source = StoreScene.Make(path, typeof(AudioSource)).GetComponent<AudioSource>();
+		var source = Scene.Child(path, typeof(AudioSource)).GetComponent<AudioSource>();
 		source.clip = new AudioClip { length = length };
 		return source;
 	}
 
 	static AudioManager Audio()
 	{
-		var audio = StoreScene.Make("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
+		var audio = Scene.Child("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
 		audio.soundTrack = Track("Soundtracks/Play/One", 40f);
 		return audio;
 	}
@@ -238,7 +238,7 @@ public class GameplayServicesTests : GameTest
 	[Fact]
 	public void PlayMusicCrossfadesIntoItsLoopAndBack()
 	{
-		var audio = StoreScene.Make("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
+		var audio = Scene.Child("AudioManager", typeof(AudioManager)).GetComponent<AudioManager>();
 		GameLoop.phase = GamePhase.Play;
 		audio.soundTrackB = Track("Soundtracks/Play/Two", 40f);
 		audio.soundTrack = Track("Soundtracks/Play/One", 40f);
@@ -257,8 +257,8 @@ public class GameplayServicesTests : GameTest
 
 	static XPManager Drops()
 	{
-		var xp = StoreScene.Make("XP", typeof(XPManager)).GetComponent<XPManager>();
-		var pool = StoreScene.Make("Pool", typeof(PoolManager)).GetComponent<PoolManager>();
+		var xp = Scene.Child("XP", typeof(XPManager)).GetComponent<XPManager>();
+		var pool = Scene.Child("Pool", typeof(PoolManager)).GetComponent<PoolManager>();
 		pool.dropMinMax = new Vector2(0.5f, 2f);
 		pool.baseDifficulty = AnimationCurve.Linear(0f, 0f, 100f, 10f);
 		pool.dropOdds = new[] {
@@ -309,7 +309,7 @@ public class GameplayServicesTests : GameTest
 	static LootManager Loot()
 	{
 		GameLoopTests.CoinPrefab();
-		return StoreScene.Make("XP", typeof(XPManager), typeof(LootManager)).GetComponent<LootManager>();
+		return Scene.Child("XP", typeof(XPManager), typeof(LootManager)).GetComponent<LootManager>();
 	}
 
 	[Fact]
@@ -318,17 +318,17 @@ public class GameplayServicesTests : GameTest
 		StoreScene.Overlay();
 		StoreScene.Goods(10);
 		var stats = Stats();
-		StoreScene.Make("Game", typeof(GameLoop));
-		StoreScene.Make("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
-		StoreScene.Make("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer)).SetActive(false);
-		StoreScene.Make("SFXRepo");
-		var player = StoreScene.Make("Player", typeof(Player), typeof(CircleCollider2D), typeof(Rigidbody2D));
+		Scene.Child("Game", typeof(GameLoop));
+		Scene.Child("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
+		Scene.Child("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer)).SetActive(false);
+		Scene.Child("SFXRepo");
+		var player = Scene.Child("Player", typeof(Player), typeof(CircleCollider2D), typeof(Rigidbody2D));
 		player.layer = LayerMask.NameToLayer("Player");
 		Loot();
 		GameLoop.phase = GamePhase.Play;
 
 		var coin = LootManager.InstantiateCurrency(Vector3.zero);
-		var anvil = StoreScene.Make("Anvil", typeof(CircleCollider2D));
+		var anvil = Scene.Child("Anvil", typeof(CircleCollider2D));
 		anvil.layer = LayerMask.NameToLayer("Prop");
 		// The physics engine's part: a collider running into the coin triggers it.
 		var trigger = typeof(Currency).GetMethod("OnTriggerEnter2D", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -384,7 +384,7 @@ public class GameplayServicesTests : GameTest
 		var stats = Stats();
 		var prompt = new GameObject("Rate");
 		prompt.AddComponent<RectTransform>();
-		var click = StoreScene.Make(prompt, "Button", typeof(Animator), typeof(Button));
+		var click = Scene.Child(prompt, "Button", typeof(Animator), typeof(Button));
 		var rate = prompt.AddComponent<RateGameButton>();
 		var place = prompt.GetComponent<RectTransform>();
 
@@ -438,18 +438,18 @@ public class GameplayServicesTests : GameTest
 	{
 		StoreScene.Overlay();
 		Stats();
-		StoreScene.Make("Spawn", typeof(Animator));
-		StoreScene.Make("FXRepo/DeathCow");
-		var player = StoreScene.Make("Player", typeof(Player), typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D));
+		Scene.Child("Spawn", typeof(Animator));
+		Scene.Child("FXRepo/DeathCow");
+		var player = Scene.Child("Player", typeof(Player), typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D));
 		foreach (var sound in new[] { "LaughBreathy", "Idle/NastyIdiot", "UmbrellaHit", "Death/Impact", "Death/Cow" })
-			StoreScene.Make(player, "Sound/" + sound, typeof(AudioSource));
-		StoreScene.Make(player, "DustRunTextured", typeof(ParticleSystem));
+			Scene.Child(player, "Sound/" + sound, typeof(AudioSource));
+		Scene.Child(player, "DustRunTextured", typeof(ParticleSystem));
 		Frames(2);
-		StoreScene.Make("Game", typeof(GameLoop)).GetComponent<GameLoop>().enabled = false;
-		var shakes = StoreScene.Make("Main Camera", typeof(CameraControls)).GetComponent<CameraControls>();
+		Scene.Child("Game", typeof(GameLoop)).GetComponent<GameLoop>().enabled = false;
+		var shakes = Scene.Child("Main Camera", typeof(CameraControls)).GetComponent<CameraControls>();
 		shakes.cameraShakeAnvil = shakes.cameraShakeLightning = shakes.cameraShakeRockMonster = 0f;
 		shakes.cameraShakeCow = 2f;
-		var cow = StoreScene.Make("Cow", typeof(CircleCollider2D));
+		var cow = Scene.Child("Cow", typeof(CircleCollider2D));
 		cow.layer = LayerMask.NameToLayer("Prop");
 		Transform camera = Camera.main.transform;
 		Vector3 origin = camera.position;

@@ -22,8 +22,8 @@ public class PlayerTests : GameTest
 	/// <summary>The player with the sounds, dust and body it reaches for, the stats and spawn point its Start looks up.</summary>
 	internal static Player NewPlayer()
 	{
-		StoreScene.Make("Stats", typeof(StatsManager));
-		StoreScene.Make("Spawn", typeof(Animator));
+		Scene.Child("Stats", typeof(StatsManager));
+		Scene.Child("Spawn", typeof(Animator));
 		var go = new GameObject("Player");
 		go.SetActive(false);
 		go.layer = LayerMask.NameToLayer("Player");
@@ -32,8 +32,8 @@ public class PlayerTests : GameTest
 		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<CircleCollider2D>();
 		foreach (var sound in new[] { "Invincible", "Invincible/Gulp", "Invincible/Choir", "Invincible/Scream", "Invincible/Burp", "Invincible/Splatter", "LaughBreathy", "Idle/NastyIdiot", "UmbrellaHit", "Death/Impact" })
-			StoreScene.Make(go, "Sound/" + sound, typeof(AudioSource));
-		StoreScene.Make(go, "DustRunTextured", typeof(ParticleSystem));
+			Scene.Child(go, "Sound/" + sound, typeof(AudioSource));
+		Scene.Child(go, "DustRunTextured", typeof(ParticleSystem));
 		var player = go.AddComponent<Player>();
 		player.accel = 40f;
 		player.brake = 80f;
@@ -48,12 +48,12 @@ public class PlayerTests : GameTest
 	static Player DeathScene()
 	{
 		var player = NewPlayer();
-		StoreScene.Make("Main Camera", typeof(Camera), typeof(CameraControls)).tag = "MainCamera";
+		Scene.Child("Main Camera", typeof(Camera), typeof(CameraControls)).tag = "MainCamera";
 		// UIManager runs its coroutines on the game loop, whose own Start is no part of this.
-		StoreScene.Make("Game", typeof(GameLoop)).GetComponent<GameLoop>().enabled = false;
-		StoreScene.Make("UI", typeof(UIManager));
-		StoreScene.Make("Selfie Camera");
-		StoreScene.Make(player.gameObject, "Selfie Camera", typeof(Camera));
+		Scene.Child("Game", typeof(GameLoop)).GetComponent<GameLoop>().enabled = false;
+		Scene.Child("UI", typeof(UIManager));
+		Scene.Child("Selfie Camera");
+		Scene.Child(player.gameObject, "Selfie Camera", typeof(Camera));
 		return player;
 	}
 
@@ -106,9 +106,9 @@ public class PlayerTests : GameTest
 	public void AHazardKillsThePlayerAndDieSettlesOnceTheDeathHasPlayedOut()
 	{
 		var player = DeathScene();
-		var effect = StoreScene.Make("FXRepo/DeathCow/Dust", typeof(ParticleSystem), typeof(FXCleanup));
+		var effect = Scene.Child("FXRepo/DeathCow/Dust", typeof(ParticleSystem), typeof(FXCleanup));
 		effect.GetComponent<FXCleanup>().enabled = false;
-		var taunt = StoreScene.Make(player.gameObject, "Sound/Death/Cow", typeof(AudioSource)).GetComponent<AudioSource>();
+		var taunt = Scene.Child(player.gameObject, "Sound/Death/Cow", typeof(AudioSource)).GetComponent<AudioSource>();
 		taunt.clip = new AudioClip { length = 1.5f };
 		var deaths = new List<(PropType, uint, uint)>();
 		StatsManager.instance.Death += (hazard, byHazard, total) => deaths.Add((hazard, byHazard, total));
@@ -227,8 +227,8 @@ public class PlayerTests : GameTest
 	public void ARockMonsterDeathMergesBothSidesAndEndsOnItsBleedClip()
 	{
 		var player = DeathScene();
-		StoreScene.Make("FXRepo/DeathRockMonster");
-		StoreScene.Make(player.gameObject, "Sound/Death/RockMonster", typeof(AudioSource));
+		Scene.Child("FXRepo/DeathRockMonster");
+		Scene.Child(player.gameObject, "Sound/Death/RockMonster", typeof(AudioSource));
 
 		player.OnCollisionEnter2D(HitBy("RockMonsterRight"));
 		Assert.Equal("RockMonster", player.hazard);
@@ -245,7 +245,7 @@ public class PlayerTests : GameTest
 	[Fact]
 	public void ButtonAnimatesPressReleaseAndClickOnlyWhileTheUIIsClickable()
 	{
-		var go = StoreScene.Make("Button", typeof(Button), typeof(Animator), typeof(AudioSource), typeof(ButtonHandler));
+		var go = Scene.Child("Button", typeof(Button), typeof(Animator), typeof(AudioSource), typeof(ButtonHandler));
 		var handler = go.GetComponent<ButtonHandler>();
 		var animator = go.GetComponent<Animator>();
 		bool clickable = UIManager.isUIClickable;

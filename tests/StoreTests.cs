@@ -16,31 +16,6 @@ using Xunit;
 /// </summary>
 static class StoreScene
 {
-	/// <summary>Finds or makes each object along the path (under root, or from the scene roots).</summary>
-	public static GameObject Make(string path, params Type[] components)
-	{
-		return Make(null, path, components);
-	}
-
-	public static GameObject Make(GameObject root, string path, params Type[] components)
-	{
-		Transform at = root == null ? null : root.transform;
-		foreach (var name in path.Split('/'))
-		{
-			var next = at != null ? at.Find(name) : GameObject.Find("/" + name) != null ? GameObject.Find("/" + name).transform : null;
-			if (next == null)
-			{
-				next = new GameObject(name).transform;
-				next.SetParent(at, false);
-			}
-			at = next;
-		}
-		foreach (var type in components)
-			if (at.GetComponent(type) == null)
-				at.gameObject.AddComponent(type);
-		return at.gameObject;
-	}
-
 	/// <summary>The placeholder Resources gives for the path, filled in by the test before use.</summary>
 	public static GameObject Prefab(string path, Type loadAs = null)
 	{
@@ -52,23 +27,23 @@ static class StoreScene
 	{
 		var wait = Prefab("UI/ExternalWaitScreen");
 		wait.AddComponent<Canvas>();
-		Make(wait, "OverlayBackground", typeof(Image), typeof(Animator));
-		Make(wait, "OverlayBackground/Spinner");
-		Make(wait, "OverlayBackground/SplatterParent/Splatter", typeof(Image), typeof(Animator)).SetActive(false);
-		Make(wait, "OverlayBackground/Fartexplosion", typeof(Animator)).SetActive(false);
+		Scene.Child(wait, "OverlayBackground", typeof(Image), typeof(Animator));
+		Scene.Child(wait, "OverlayBackground/Spinner");
+		Scene.Child(wait, "OverlayBackground/SplatterParent/Splatter", typeof(Image), typeof(Animator)).SetActive(false);
+		Scene.Child(wait, "OverlayBackground/Fartexplosion", typeof(Animator)).SetActive(false);
 		wait.SetActive(false);
 		foreach (var modal in new[] { Prefab("UI/GenericModal"), Prefab("UI/ConfirmationModal") })
 		{
 			modal.AddComponent<Animator>();
 			foreach (var text in new[] { "Heading", "Body", "Amount" })
-				Make(modal, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
+				Scene.Child(modal, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
 			foreach (var button in new[] { "Scroll View/Cancel", "Scroll View/Viewport/Content/Buttons/Cancel", "Scroll View/Viewport/Content/Buttons/Confirm" })
-				Make(modal, button, typeof(Button));
+				Scene.Child(modal, button, typeof(Button));
 		}
-		Make("UI Camera (Overlay)/Canvas/Wallet/Button/Text", typeof(TextMeshProUGUI));
-		Make("Main Camera", typeof(Camera)).tag = "MainCamera";
-		Make("UI Camera (Overlay)", typeof(Camera));
-		Make("UI", typeof(UIManager));
+		Scene.Child("UI Camera (Overlay)/Canvas/Wallet/Button/Text", typeof(TextMeshProUGUI));
+		Scene.Child("Main Camera", typeof(Camera)).tag = "MainCamera";
+		Scene.Child("UI Camera (Overlay)", typeof(Camera));
+		Scene.Child("UI", typeof(UIManager));
 	}
 
 	public static GoodsManager Goods(uint coins, params Good[] stock)
@@ -88,9 +63,9 @@ static class StoreScene
 	/// <summary>The stats, notifications and goods a costume countdown reads.</summary>
 	public static StatsManager Countdown(uint coins)
 	{
-		Make("Core/Notifications", typeof(NotificationManager));
+		Scene.Child("Core/Notifications", typeof(NotificationManager));
 		Goods(coins);
-		return Make("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
+		return Scene.Child("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
 	}
 
 	public static void Set(object target, string field, object value)
@@ -151,20 +126,20 @@ public class StoreTests : GameTest
 	{
 		StoreScene.Overlay();
 		StoreScene.Goods(0);
-		StoreScene.Make("UI Camera (Overlay)/Canvas", typeof(Canvas));
+		Scene.Child("UI Camera (Overlay)/Canvas", typeof(Canvas));
 		foreach (var sound in new[] { "Costumes/Beep", "Purchase/Success", "Purchase/Failure" })
-			StoreScene.Make("Sounds/UI/" + sound, typeof(AudioSource));
-		var select = StoreScene.Make("UI Camera (Overlay)/Canvas/CostumeSelect");
-		StoreScene.Make(select, "Button", typeof(Button));
-		StoreScene.Make(select, "Button/Button", typeof(Animator));
-		StoreScene.Make(select, "Back/Button", typeof(Button), typeof(Animator));
-		StoreScene.Make(select, "Restore/Button", typeof(Button), typeof(Animator));
-		StoreScene.Make(select, "Name/Top", typeof(TextMeshProUGUI));
-		StoreScene.Make(select, "Name/Bottom", typeof(TextMeshProUGUI));
-		var content = StoreScene.Make(select, "Scroll View/Viewport/Content", typeof(RectTransform));
+			Scene.Child("Sounds/UI/" + sound, typeof(AudioSource));
+		var select = Scene.Child("UI Camera (Overlay)/Canvas/CostumeSelect");
+		Scene.Child(select, "Button", typeof(Button));
+		Scene.Child(select, "Button/Button", typeof(Animator));
+		Scene.Child(select, "Back/Button", typeof(Button), typeof(Animator));
+		Scene.Child(select, "Restore/Button", typeof(Button), typeof(Animator));
+		Scene.Child(select, "Name/Top", typeof(TextMeshProUGUI));
+		Scene.Child(select, "Name/Bottom", typeof(TextMeshProUGUI));
+		var content = Scene.Child(select, "Scroll View/Viewport/Content", typeof(RectTransform));
 		for (int i = 0; i < CostumeDataManager.Costumes.Count; i++)
-			StoreScene.Make(content, "Cell" + i);
-		var scroll = StoreScene.Make(select, "Scroll View", typeof(ScrollRect)).GetComponent<ScrollRect>();
+			Scene.Child(content, "Cell" + i);
+		var scroll = Scene.Child(select, "Scroll View", typeof(ScrollRect)).GetComponent<ScrollRect>();
 		scroll.content = content.GetComponent<RectTransform>();
 		scroll.horizontalNormalizedPosition = 3f / (CostumeDataManager.Costumes.Count - 1);
 		select.SetActive(false);
@@ -208,7 +183,7 @@ public class StoreTests : GameTest
 		var stats = StoreScene.Countdown(2000);
 		// 90 minutes left costs the 2-hour tier's 1250.
 		stats.ProcessCostumeTimerChange(DateTime.Now.AddMinutes(90), 5);
-		var button = StoreScene.Make("FastForward", typeof(Button), typeof(Animator), typeof(FastForwardButton));
+		var button = Scene.Child("FastForward", typeof(Button), typeof(Animator), typeof(FastForwardButton));
 		Frames(1);
 
 		StoreScene.Click(button);
@@ -234,17 +209,17 @@ public class StoreTests : GameTest
 		var due = DateTime.Now.AddMinutes(30);
 		stats.ProcessCostumeTimerChange(due, 4);
 		StoreScene.Prefab("Prefabs/Costumes/FastForwardTimer", typeof(UnityEngine.Object)).AddComponent<FastForwardController>();
-		StoreScene.Make("UI Camera (Overlay)/Canvas/Upsell/Claim", typeof(Button));
-		StoreScene.Make("Sounds/UI/Upsell/Chime", typeof(AudioSource));
-		var banner = StoreScene.Make("Controller");
+		Scene.Child("UI Camera (Overlay)/Canvas/Upsell/Claim", typeof(Button));
+		Scene.Child("Sounds/UI/Upsell/Chime", typeof(AudioSource));
+		var banner = Scene.Child("Controller");
 		banner.SetActive(false);
 		foreach (var part in new[] { "HintLeft", "HintRight", "TransitionFlare" })
-			StoreScene.Make(banner, part, typeof(Animator));
-		StoreScene.Make(banner, "HintLeft/Notifications", typeof(Button), typeof(Animator), typeof(CostumeNotificationController));
+			Scene.Child(banner, part, typeof(Animator));
+		Scene.Child(banner, "HintLeft/Notifications", typeof(Button), typeof(Animator), typeof(CostumeNotificationController));
 		foreach (var part in new[] { "GoatsieEgg", "Radial", "CostumeReady" })
-			StoreScene.Make(banner, part);
+			Scene.Child(banner, part);
 		foreach (var label in new[] { "TimerLabel", "TimerText", "RightText", "LeftText" })
-			StoreScene.Make(banner, label, typeof(TextMeshProUGUI));
+			Scene.Child(banner, label, typeof(TextMeshProUGUI));
 		var controller = banner.AddComponent<CostumeTimerController>();
 		banner.SetActive(true);
 		Frames(1);
@@ -259,14 +234,14 @@ public class StoreTests : GameTest
 		StoreScene.Overlay();
 		var pack = new Good("Pile", GoodType.COINPKG01, 500, 99, false, "", "");
 		StoreScene.Goods(100, pack);
-		StoreScene.Make("Game", typeof(GameLoop));
-		StoreScene.Make("WorldUI", typeof(Canvas));
-		StoreScene.Make("WorldUI/Sounds/Cant", typeof(AudioSource));
-		StoreScene.Make("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
-		var result = StoreScene.Make("WorldUI/ResultModals/Modal1", typeof(Animator));
+		Scene.Child("Game", typeof(GameLoop));
+		Scene.Child("WorldUI", typeof(Canvas));
+		Scene.Child("WorldUI/Sounds/Cant", typeof(AudioSource));
+		Scene.Child("Main Camera/UI/Sounds/CurrencyTicker", typeof(AudioSource));
+		var result = Scene.Child("WorldUI/ResultModals/Modal1", typeof(Animator));
 		foreach (var text in new[] { "Heading", "Amount", "Flavor" })
-			StoreScene.Make(result, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
-		StoreScene.Make(result, "Scroll View/Cancel", typeof(Button));
+			Scene.Child(result, "Scroll View/Viewport/Content/" + text, typeof(TextMeshProUGUI));
+		Scene.Child(result, "Scroll View/Cancel", typeof(Button));
 		Frames(1);
 
 		UIManager.OnPurchaseClicked("COINPKG01");
@@ -286,10 +261,10 @@ public class StoreTests : GameTest
 	{
 		StoreScene.Overlay();
 		StoreScene.Countdown(0);
-		StoreScene.Make("XP", typeof(XPManager));
-		StoreScene.Make("Game", typeof(GameLoop));
-		var cloud = StoreScene.Make("HintCloud", typeof(Animator), typeof(ShrinkOut), typeof(ExpandIn));
-		StoreScene.Make(cloud, "Text/Body", typeof(TextMeshProUGUI));
+		Scene.Child("XP", typeof(XPManager));
+		Scene.Child("Game", typeof(GameLoop));
+		var cloud = Scene.Child("HintCloud", typeof(Animator), typeof(ShrinkOut), typeof(ExpandIn));
+		Scene.Child(cloud, "Text/Body", typeof(TextMeshProUGUI));
 		var tips = cloud.AddComponent<TipCloud>();
 		cloud.SetActive(false);
 		var body = cloud.transform.Find("Text/Body").GetComponent<TextMeshProUGUI>();
