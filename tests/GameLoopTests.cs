@@ -322,6 +322,45 @@ public class GameLoopTests : GameTest
 	}
 
 	[Fact]
+	public void AWaveTurnsTheDayTheResultsSetTheSceneryAndTheNextAttemptWindsTheDayBack()
+	{
+		// Beside the round: what the death, the results' flash and the rewind between attempts reach for.
+		var game = Round(0, () =>
+		{
+			foreach (var path in new[] { "FXRepo/DeathAnvil", Canvas + "Results/Flash" })
+				Scene.Child(path);
+			foreach (var path in new[] { Canvas + "Wallet", Canvas + "Powerups", Canvas + "Results", Elements + "Score" })
+				Scene.Child(path, typeof(Animator));
+			foreach (var path in new[] { "Player/Sound/Death/Anvil", Canvas + "Results/Sounds/FlashBulb", "Level/Sound/Rewind" })
+				Scene.Child(path, typeof(AudioSource));
+			Scene.Child("Player/Selfie Camera", typeof(Camera));
+		});
+		var scenery = SceneSetupManager.instance;
+		scenery.backgrounds = new[] { new GameObject(), new GameObject() };
+		scenery.midgrounds = new[] { new GameObject(), new GameObject() };
+		scenery.foregrounds = new[] { new GameObject(), new GameObject() };
+		var days = new List<(TimeOfDay, TimeOfDay)>();
+		LightingManager.instance.TimeOfDayChange += (from, to) => days.Add((from, to));
+
+		StateTests.SetScore(35);
+		Frames(1);
+		GameLoop.player.OnCollisionEnter2D(new Collision2D { collider = PoolManager.GetEnemy(PropType.Anvil).GetComponent<Collider2D>() });
+		Until(() => !scenery.backgrounds[0].activeSelf);
+		Assert.All(new[] { scenery.backgrounds, scenery.midgrounds, scenery.foregrounds }, layer => Assert.Equal(new[] { false, true }, layer.Select(v => v.activeSelf)));
+
+		// A touch on the reward screen starts the next attempt; that screen is not built, so the test starts it.
+		GameLoop.phase = GamePhase.Play;
+		game.StartCoroutine((System.Collections.IEnumerator)typeof(GameLoop).GetMethod("ProcessPlay", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null));
+		Frames(60);
+		// The spawn controller moves to Poof on isSpawning; here the test plays it.
+		GameObject.Find("/Spawn").GetComponent<Animator>().Play("Poof");
+		Frames(1);
+		StateTests.SetScore(35);
+		Frames(1);
+		Assert.Equal(new[] { (TimeOfDay.Morning, TimeOfDay.Day), (TimeOfDay.Morning, TimeOfDay.Day) }, days);
+	}
+
+	[Fact]
 	public void PoolReusesAReturnedHazardOfItsTypeAndClearsThemAll()
 	{
 		Scene.Child("Props").transform.position = new Vector3(0f, 6f, 0f);
