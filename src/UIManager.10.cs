@@ -284,7 +284,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
                 if (id.ToUpper().Contains("COINPKG"))
                 {
-                    new EvmeLor.Store.IAPManager().BuyProductID(id.ToLower()).Then(() => StartCoroutine(DisplayGoodPurchase(true, item))).Catch(e => StartCoroutine(DisplayGoodPurchase(false, item)));
+                    new EvmeLor.Store.IAPManager().BuyProductID(id.ToLower())
+                        .Then(() => StartCoroutine(DisplayGoodPurchase(true, item)))
+                        .Catch(e => StartCoroutine(DisplayGoodPurchase(false, item)));
                 }
                 else
                 {

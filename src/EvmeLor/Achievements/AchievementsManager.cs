@@ -33,7 +33,8 @@ namespace EvmeLor.Achievements
 
             using (var csv = new CsvReader(new StreamReader(buffer)))
             {
-                csv.Read(); csv.ReadHeader();
+                csv.Read();
+                csv.ReadHeader();
                 // Each row builds one achievement; a null from an unmatched event type is still
                 // added to the list.
                 while (csv.Read())
