@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using CsvHelper;
+using CsvHelper.Configuration;
 using RSG;
 using EvmeLor;
 using EvmeLor.State;

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using CsvHelper;
 using RSG;
 using EvmeLor;
 using System;

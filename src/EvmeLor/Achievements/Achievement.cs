@@ -1,4 +1,5 @@
 using System;
+using CsvHelper;
 using UnityEngine;
 
 namespace EvmeLor.Achievements
