@@ -45,33 +45,34 @@ public class GameLoopTests : GameTest
 	{
 		// The wait screen prefab is saved inactive; UIManager parents a copy under the main camera at once.
 		var wait = StoreScene.Prefab("UI/ExternalWaitScreen");
-		StoreScene.Make(wait, "OverlayBackground");
+		Scene.Child(wait, "OverlayBackground");
 		wait.SetActive(false);
 		Scene.Build();
 		GameObject.Find("/Player").layer = LayerMask.NameToLayer("Player");
-		StoreScene.Make(Canvas + "Costumes", typeof(Animator));
-		StoreScene.Make(Canvas + "Costumes/Button", typeof(Button));
-		StoreScene.Make(Canvas + "Wallet/Button/Text", typeof(TextMeshProUGUI));
+		Scene.Child(Canvas + "Costumes", typeof(Animator));
+		Scene.Child(Canvas + "Costumes/Button", typeof(Button));
+		Scene.Child(Canvas + "Wallet/Button/Text", typeof(TextMeshProUGUI));
 		foreach (var power in new[] { "Invincible", "Shield" })
 		{
-			StoreScene.Make(Canvas + "Powerups/" + power, typeof(Button));
-			StoreScene.Make(Canvas + "Powerups/" + power + "/Background", typeof(Animator));
+			Scene.Child(Canvas + "Powerups/" + power, typeof(Button));
+			Scene.Child(Canvas + "Powerups/" + power + "/Background", typeof(Animator));
 		}
 		foreach (var radial in new[] { "LeftRadial", "RightRadial" })
-			StoreScene.Make(Elements + "MovementTutorial/" + radial + "/Current", typeof(Image));
-		StoreScene.Make("WorldUI/StoreScreen0").SetActive(false);
-		StoreScene.Make("WorldUI/StoreScreen1").SetActive(false);
-		StoreScene.Make("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer));
+			Scene.Child(Elements + "MovementTutorial/" + radial + "/Current", typeof(Image));
+		Scene.Child("WorldUI/StoreScreen0").SetActive(false);
+		Scene.Child("WorldUI/StoreScreen1").SetActive(false);
+		Scene.Child("FXRepo/Twinkle", typeof(Animator), typeof(SpriteRenderer));
 		CoinPrefab();
 		return GameObject.Find("/GameLoop").GetComponent<GameLoop>();
 	}
 
-	static void CoinPrefab()
+	/// <summary>The coin prefab as LootManager loads it.</summary>
+	internal static void CoinPrefab()
 	{
 		var coin = StoreScene.Prefab("Currency/Coin", typeof(UnityEngine.Object));
-		StoreScene.Make(coin, "Sound/Spawn", typeof(AudioSource));
+		Scene.Child(coin, "Sound/Spawn", typeof(AudioSource));
 		Add(coin, typeof(Animator), typeof(Rigidbody2D), typeof(CircleCollider2D));
-		StoreScene.Make(coin, "Sound/Collect", typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
+		Scene.Child(coin, "Sound/Collect", typeof(AudioSource)).GetComponent<AudioSource>().clip = new AudioClip();
 		coin.AddComponent<Currency>();
 	}
 
@@ -108,7 +109,7 @@ public class GameLoopTests : GameTest
 			Hazard(StoreScene.Prefab("Props/" + name));
 		foreach (var side in new[] { "Left", "Right" })
 			if (GameObject.Find("/Level/GroundForeground/RockMonster" + side) == null)
-				Hazard(StoreScene.Make("Level/GroundForeground/RockMonster" + side)).GetComponent<Animator>().Play("Idle");
+				Hazard(Scene.Child("Level/GroundForeground/RockMonster" + side)).GetComponent<Animator>().Play("Idle");
 	}
 
 	static GameObject Hazard(GameObject go)
@@ -116,7 +117,7 @@ public class GameLoopTests : GameTest
 		go.layer = LayerMask.NameToLayer("Prop");
 		Add(go, typeof(Animator), typeof(Rigidbody2D), typeof(CircleCollider2D));
 		foreach (var sound in new[] { "Falling", "HitGround", "HitGiblet" })
-			StoreScene.Make(go, "SFX/" + sound, typeof(AudioSource));
+			Scene.Child(go, "SFX/" + sound, typeof(AudioSource));
 		go.AddComponent<Prop>();
 		return go;
 	}
@@ -129,12 +130,12 @@ public class GameLoopTests : GameTest
 		var camera = GameObject.Find("/Main Camera");
 		camera.AddComponent<Animator>();
 		foreach (var track in new[] { "One", "Two" })
-			StoreScene.Make(camera, "Soundtracks/Play/" + track, typeof(AudioSource));
-		StoreScene.Make(Elements + "Progress/Radial", typeof(Animator));
+			Scene.Child(camera, "Soundtracks/Play/" + track, typeof(AudioSource));
+		Scene.Child(Elements + "Progress/Radial", typeof(Animator));
 		foreach (var fill in new[] { "Current", "Next" })
-			StoreScene.Make(Elements + "Progress/Radial/" + fill, typeof(Image));
+			Scene.Child(Elements + "Progress/Radial/" + fill, typeof(Image));
 		foreach (var part in new[] { "Min", "MinDelimiter", "Seconds", "Milliseconds" })
-			StoreScene.Make(Elements + "Score/Text/Score/" + part, typeof(TextMeshProUGUI));
+			Scene.Child(Elements + "Score/Text/Score/" + part, typeof(TextMeshProUGUI));
 		GameObject.Find("/Props").AddComponent<Collider>().bounds = new Bounds(Vector3.zero, new Vector3(16f, 1f, 1f));
 		Hazards();
 		Frames(1);
@@ -263,11 +264,11 @@ public class GameLoopTests : GameTest
 		Round(59, () =>
 		{
 			foreach (var part in new[] { "Progress/Flare", "LevelUp" })
-				StoreScene.Make(Elements + part, typeof(Animator)).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+				Scene.Child(Elements + part, typeof(Animator)).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
 			foreach (var sound in new[] { "Hallelujah", "Fart", "Woosh", "Ding" })
-				StoreScene.Make(Elements + "LevelUp/Sound/" + sound, typeof(AudioSource));
+				Scene.Child(Elements + "LevelUp/Sound/" + sound, typeof(AudioSource));
 			foreach (var text in new[] { "LevelUp/Amount", "Progress/Level", "Progress/Gain" })
-				StoreScene.Make(Elements + text, typeof(TextMeshProUGUI));
+				Scene.Child(Elements + text, typeof(TextMeshProUGUI));
 		});
 		var animator = GameLoop.player.GetComponent<Animator>();
 
@@ -309,6 +310,7 @@ public class GameLoopTests : GameTest
 		game.SaveSession();
 		Assert.Equal(score, StatsManager.instance.highScore);
 		Assert.Equal(score, StatsManager.instance.scoreAllTime);
+		Assert.Contains(((long)(score * 1000), LeaderboardConstants.HIGH_SCORE), Social.ReportedScores);
 		Assert.Equal(3u, GoodsManager.GetAmount(FileUtility.ReadFile<List<Good>>("inventory.sig0"), GoodType.COINPKG00));
 
 		game.ResetScene();
@@ -320,9 +322,48 @@ public class GameLoopTests : GameTest
 	}
 
 	[Fact]
+	public void AWaveTurnsTheDayTheResultsSetTheSceneryAndTheNextAttemptWindsTheDayBack()
+	{
+		// Beside the round: what the death, the results' flash and the rewind between attempts reach for.
+		var game = Round(0, () =>
+		{
+			foreach (var path in new[] { "FXRepo/DeathAnvil", Canvas + "Results/Flash" })
+				Scene.Child(path);
+			foreach (var path in new[] { Canvas + "Wallet", Canvas + "Powerups", Canvas + "Results", Elements + "Score" })
+				Scene.Child(path, typeof(Animator));
+			foreach (var path in new[] { "Player/Sound/Death/Anvil", Canvas + "Results/Sounds/FlashBulb", "Level/Sound/Rewind" })
+				Scene.Child(path, typeof(AudioSource));
+			Scene.Child("Player/Selfie Camera", typeof(Camera));
+		});
+		var scenery = SceneSetupManager.instance;
+		scenery.backgrounds = new[] { new GameObject(), new GameObject() };
+		scenery.midgrounds = new[] { new GameObject(), new GameObject() };
+		scenery.foregrounds = new[] { new GameObject(), new GameObject() };
+		var days = new List<(TimeOfDay, TimeOfDay)>();
+		LightingManager.instance.TimeOfDayChange += (from, to) => days.Add((from, to));
+
+		StateTests.SetScore(35);
+		Frames(1);
+		GameLoop.player.OnCollisionEnter2D(new Collision2D { collider = PoolManager.GetEnemy(PropType.Anvil).GetComponent<Collider2D>() });
+		Until(() => !scenery.backgrounds[0].activeSelf);
+		Assert.All(new[] { scenery.backgrounds, scenery.midgrounds, scenery.foregrounds }, layer => Assert.Equal(new[] { false, true }, layer.Select(v => v.activeSelf)));
+
+		// A touch on the reward screen starts the next attempt; that screen is not built, so the test starts it.
+		GameLoop.phase = GamePhase.Play;
+		game.StartCoroutine((System.Collections.IEnumerator)typeof(GameLoop).GetMethod("ProcessPlay", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null));
+		Frames(60);
+		// The spawn controller moves to Poof on isSpawning; here the test plays it.
+		GameObject.Find("/Spawn").GetComponent<Animator>().Play("Poof");
+		Frames(1);
+		StateTests.SetScore(35);
+		Frames(1);
+		Assert.Equal(new[] { (TimeOfDay.Morning, TimeOfDay.Day), (TimeOfDay.Morning, TimeOfDay.Day) }, days);
+	}
+
+	[Fact]
 	public void PoolReusesAReturnedHazardOfItsTypeAndClearsThemAll()
 	{
-		StoreScene.Make("Props").transform.position = new Vector3(0f, 6f, 0f);
+		Scene.Child("Props").transform.position = new Vector3(0f, 6f, 0f);
 		Hazards();
 		var rock = GameObject.Find("/Level/GroundForeground/RockMonsterLeft");
 		rock.GetComponent<Animator>().SetBool("isTaunting", true);
@@ -407,7 +448,7 @@ public class GameLoopTests : GameTest
 	[Fact]
 	public void RockMonstersComeOnlyWhenIdleAndALandedHazardPaysCoinsOnlyWhileThePlayerLives()
 	{
-		StoreScene.Make("Props");
+		Scene.Child("Props");
 		Hazards();
 		Assert.Equal(PropType.RockMonster, PoolManager.GetEnemy(PropType.RockMonster).GetComponent<Prop>().type);
 		foreach (var side in new[] { "Left", "Right" })
