@@ -151,7 +151,7 @@ public static class Scene
 	}
 
 	/// <summary>Sets a private serialized field, as the inspector does.</summary>
-	static void Set(object component, string field, object value)
+	public static void Set(object component, string field, object value)
 	{
 		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 	}

@@ -86,7 +86,7 @@ public class GameLoopTests : GameTest
 		var loot = go.AddComponent<LootManager>();
 		loot.hazardBaseOdds = odds.ToList();
 		loot.lootDuration = 1f;
-		StoreScene.Set(loot, "hazardScaleMax", 3f);
+		Scene.Set(loot, "hazardScaleMax", 3f);
 		go.SetActive(true);
 		return loot;
 	}

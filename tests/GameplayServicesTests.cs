@@ -354,7 +354,7 @@ public class GameplayServicesTests : GameTest
 	public void CoinOddsScaleWithLevelAndTheirFractionIsAChance()
 	{
 		var loot = Loot();
-		StoreScene.Set(loot, "hazardScaleMax", 3f);
+		Scene.Set(loot, "hazardScaleMax", 3f);
 		XPManager.Instance.PlayerLevelMax = 11f;
 		Assert.Equal(1.0, loot.GetHazardScale(1), 3);
 		Assert.Equal(2.414, loot.GetHazardScale(6), 3);

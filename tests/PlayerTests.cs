@@ -136,7 +136,7 @@ public class PlayerTests : GameTest
 	{
 		var player = NewPlayer();
 		var goods = StoreScene.Goods(0);
-		StoreScene.Set(goods, "durations", new List<float> { 10f, 3f, 2f });
+		Scene.Set(goods, "durations", new List<float> { 10f, 3f, 2f });
 		var blocked = new List<GoodType>();
 		player.BlockWithPowerUp += blocked.Add;
 		Social.ReportedProgress.Clear();
@@ -194,7 +194,7 @@ public class PlayerTests : GameTest
 	{
 		var player = NewPlayer();
 		var goods = StoreScene.Goods(0);
-		StoreScene.Set(goods, "durations", new List<float> { 10f, 3f, 2f });
+		Scene.Set(goods, "durations", new List<float> { 10f, 3f, 2f });
 		var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") }.AddComponent<CircleCollider2D>();
 		player.OnCollisionEnter2D(new Collision2D { collider = ground });
 		Assert.True(player.isAlive);

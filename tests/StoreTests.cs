@@ -51,8 +51,8 @@ static class StoreScene
 		var go = new GameObject("GoodsManager");
 		go.SetActive(false);
 		var goods = go.AddComponent<GoodsManager>();
-		Set(goods, "storeStock", stock.ToList());
-		Set(goods, "inventory", new List<Good> {
+		Scene.Set(goods, "storeStock", stock.ToList());
+		Scene.Set(goods, "inventory", new List<Good> {
 			new Good("Monies", GoodType.COINPKG00, coins, 0, true, "", ""),
 			new Good("Candy", GoodType.INVINCIBILITY00, 0, 0, true, "", ""),
 			new Good("Umbrella", GoodType.SHIELD00, 0, 0, true, "", "") });
@@ -66,11 +66,6 @@ static class StoreScene
 		Scene.Child("Core/Notifications", typeof(NotificationManager));
 		Goods(coins);
 		return Scene.Child("Stats", typeof(StatsManager)).GetComponent<StatsManager>();
-	}
-
-	public static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 	}
 
 	public static void Click(GameObject button)

@@ -221,7 +221,7 @@ public class UIManagerTests : GameTest
 	/// <summary>The store's world canvas, back button, camera and the umbrella shelf with one listing.</summary>
 	static void StoreScreen(GoodsManager goods)
 	{
-		StoreScene.Set(goods, "durations", new List<float> { 1, 10, 3 });
+		Scene.Set(goods, "durations", new List<float> { 1, 10, 3 });
 		Scene.Child("Core", typeof(AdManager));
 		Scene.Child("Main Camera", typeof(Animator));
 		Audio();
