@@ -259,6 +259,9 @@ public class AdManager : MonoBehaviour, IEventSource, IWatchAd
 				StartCoroutine( ShowRewardVideo() );
 				AnalyticsLogger.LogEvent( AnalyticsLogger.EventTypes.UpsellVideoClicked );
 				break;
+			default:
+				StartCoroutine( ShowRewardVideo() );
+				break;
 			}
 		}
 		else

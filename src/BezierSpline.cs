@@ -92,9 +92,8 @@ public class BezierSpline : MonoBehaviour {
 	
 
 	public void SetControlPoint (int index, Vector3 point) {
-		// Moving an anchor drags its two handles by the same delta only when loop is set. In that
-		// case the first and last anchors are also kept equal, and the handles beside both of them
-		// move as well.
+		// Moving an anchor drags its handles by the same delta. When loop is set the first and last
+		// anchors are also kept equal, and the handles beside both of them move as well.
 		if (index % 3 == 0) {
 			Vector3 delta = point - points[index];
 			if (loop) {
@@ -110,6 +109,14 @@ public class BezierSpline : MonoBehaviour {
 				}
 				else {
 					points[index - 1] += delta;
+					points[index + 1] += delta;
+				}
+			}
+			else {
+				if (index > 0) {
+					points[index - 1] += delta;
+				}
+				if (index + 1 < points.Length) {
 					points[index + 1] += delta;
 				}
 			}

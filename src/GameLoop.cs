@@ -413,7 +413,7 @@ public class GameLoop : MonoBehaviour, IScore
 			// seconds after, unless the hint arrow is already shown.
 			if ((float)currentScore >= XPManager.Instance.waveStart + XPManager.Instance.waveLength - 1 &&
 				(float)currentScore < XPManager.Instance.waveStart + XPManager.Instance.waveLength + 2 &&
-				!GameObject.Find ("UI Camera (Overlay)/Canvas/Powerups/Invincible/HintArrow").gameObject.activeSelf) {
+				!GameObject.Find ("UI Camera (Overlay)/Canvas/Powerups/Invincible").transform.Find ("HintArrow").gameObject.activeSelf) {
 				
 				StartCoroutine (UIManager.DisplayPowerupHint ());
 			

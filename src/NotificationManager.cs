@@ -2,9 +2,9 @@
  * Schedules local notifications through LocalNotification, moving any fire time that falls in the
  * nightly blackout to late morning. Registration follows the opt-in flag in StatsManager: Start
  * registers when the player has opted in. The registered state turns true only one frame after
- * RegisterForNotifications. AddNotification sends at once when registered. Queued entries are
- * drained one per frame in Update once registered, and entries whose time has already passed are
- * dropped.
+ * RegisterForNotifications. AddNotification sends at once when registered and queues otherwise.
+ * Queued entries are drained one per frame in Update once registered, and entries whose time has
+ * already passed are dropped.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +17,7 @@ public class NotificationManager : MonoBehaviour, INotifications
     private class Notification
     {
         public System.DateTime fireDate;
+        public string action, body;
     }
 
     private Queue<Notification> _notificationQueue;
@@ -82,10 +83,9 @@ public class NotificationManager : MonoBehaviour, INotifications
         // starts at 11 pm and ends at 10:59 am
         if (IsDuringBlackout(fireDate))
         {
-            // The new time is 10:59 on today's date if now is not past 10:59, otherwise 10:59
-            // tomorrow. It is based on the current clock, not on the requested date, so asking at
-            // 22:00 for 23:30 yields 10:59 the next day.
-            System.DateTime current = System.DateTime.Now;
+            // The new time is 10:59 on the requested date if the requested time is not past
+            // 10:59, otherwise 10:59 the day after, so 23:30 yields 10:59 the next day.
+            System.DateTime current = fireDate;
             System.DateTime test = new System.DateTime(current.Year, current.Month, current.Day, BLACKOUT_END.Hours, BLACKOUT_END.Minutes, BLACKOUT_END.Seconds);
             System.DateTime result = (current <= test) ? test : test.AddDays(1);
 
@@ -97,6 +97,10 @@ public class NotificationManager : MonoBehaviour, INotifications
             // The delay is the whole number of seconds from now to the fire time, with the
             // fraction dropped.
             LocalNotification.SendNotification(StatsManager.instance.getNextAndroidNotificationId(), (long)(fireDate - System.DateTime.Now).TotalSeconds, action, body, Color.white, true, true, true, "notify_icon_large");
+        }
+        else if (!IsRegistered)
+        {
+            _notificationQueue.Enqueue(new Notification { fireDate = fireDate, action = action, body = body });
         }
     }
 
@@ -114,7 +118,7 @@ public class NotificationManager : MonoBehaviour, INotifications
     private IEnumerator CheckRegistration()
     {
         // Waits one frame before marking registration, so a notification added in the same frame
-        // as registering is not sent.
+        // as registering is queued and sent from Update.
         yield return 0;
         _hasToken = true;
     }
@@ -123,6 +127,7 @@ public class NotificationManager : MonoBehaviour, INotifications
     {
         
         Logger.Log("* * * * Scheduling notification");
+        AddNotification(notification.action, notification.body, notification.fireDate);
     }
 
     bool IsDuringBlackout(System.DateTime date)

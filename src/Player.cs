@@ -196,10 +196,10 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 
 	private void EmoteLaugh()
 	{
+		laughBreathy.volume = laughVolumeMax;
 		if(!IsLaughing())
 		{
 			StopEmoteIdle();
-			laughBreathy.volume = laughVolumeMax;
 			laughBreathy.Play();
 			activeTrack = laughBreathy;
 		}
@@ -729,11 +729,10 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 	/// Routines are tracked so that StopInvincibleCoRoutines and shield activation can cancel every
 	/// phase at once.
 	/// </summary>
-	IEnumerator StartInvincibleCoRoutine(IEnumerator routine)
+	Coroutine StartInvincibleCoRoutine(IEnumerator routine)
 	{
 		_invincibleCoRoutines.Add(routine);
-		StartCoroutine(routine);
-		return routine;
+		return StartCoroutine(routine);
 	}
 
 	IEnumerator ActivateInvincibility()

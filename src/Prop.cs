@@ -205,7 +205,7 @@ public class Prop : MonoBehaviour
 				// NaN parts become zero.
 				GetComponent<Rigidbody2D>().velocity = SanitizeVector2(velocityPrev);
 			}
-		} else {
+		} else if(isDying == false) {
 			if(hitGibletSFX.isPlaying == false){
 				switch(type){
 				case PropType.Anvil:
@@ -225,6 +225,7 @@ public class Prop : MonoBehaviour
 			if(GameObject.Find("/FX") == false){
 				new GameObject("FX");
 			}
+			isDying = true;
 			StartCoroutine(Die ());
 		}
 	}

@@ -111,7 +111,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 	/// </summary>
 	static void OnShieldClicked()
 	{
-		Button button = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Invincible").GetComponent<Button>();
+		Button button = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Shield").GetComponent<Button>();
 
         if (GameLoop.phase == GamePhase.Play)
         {

@@ -95,7 +95,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                         animator.transform.Find("NewTime/Time/:").gameObject.SetActive(false);
                         animator.transform.Find("NewTime/Time/Seconds").GetComponent<TextMeshProUGUI>().text = $" {rollingTimeSpan.Seconds % 60:0}";
                     }
-                    animator.transform.Find("NewTime/Time/Milliseconds").GetComponent<TextMeshProUGUI>().text = $"{rollingTimeSpan.Milliseconds / 10}";
+                    animator.transform.Find("NewTime/Time/Milliseconds").GetComponent<TextMeshProUGUI>().text = $"{rollingTimeSpan.Milliseconds / 10:00}";
                     animator.transform.Find("NewTime/Wave").GetComponent<TextMeshProUGUI>().text = $" Wave {XPManager.Instance.GetWaveLevel(s)}";
                     if (Time.time > timeGate)
                     {
@@ -157,7 +157,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                 animator.transform.Find("NewBestTime/Time/:").gameObject.SetActive(false);
                 animator.transform.Find("NewBestTime/Time/Seconds").GetComponent<TextMeshProUGUI>().text = $" {rollingTimeSpan.Seconds % 60:0}";
             }
-            animator.transform.Find("NewBestTime/Time/Milliseconds").GetComponent<TextMeshProUGUI>().text = $"{rollingTimeSpan.Milliseconds / 10}";
+            animator.transform.Find("NewBestTime/Time/Milliseconds").GetComponent<TextMeshProUGUI>().text = $"{rollingTimeSpan.Milliseconds / 10:00}";
             animator.transform.Find("NewBestTime/Wave").GetComponent<TextMeshProUGUI>().text = $" Wave {XPManager.Instance.GetWaveLevel(s)}";
             if (Time.time > timeGate)
             {

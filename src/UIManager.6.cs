@@ -473,7 +473,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         float n = -1f;
         string s = SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
 
-        float.TryParse(s.Substring(0,1), out n);
+        float.TryParse(s.Split('.')[0], out n);
 
         return n;
     }
@@ -594,20 +594,21 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
         if(shouldReward)
         {
-            // StartCoroutine runs this coroutine up to its first yield right away, so
-            // currentAmount is read before ModifyCurrencyAmount below. The counter therefore
-            // starts from the old balance.
-            StartCoroutine(AnimateUpdateToMonies(placementTotalAmount, (int)GoodsManager.GetCurrencyAmount()));
-
+            // StartCoroutine runs the counter up to its first yield right away, so currentAmount
+            // is read before the Modify call below. The counter of the rewarded good therefore
+            // starts from the old amount.
             switch (placement.getRewardName())
             {
                 case "Monies":
+                    StartCoroutine(AnimateUpdateToMonies(placementTotalAmount, (int)GoodsManager.GetCurrencyAmount()));
                     GoodsManager.ModifyCurrencyAmount(placementTotalAmount);
                     break;
                 case "Star Candies":
+                    StartCoroutine(AnimateUpdateToCandies(placementTotalAmount, (int)GoodsManager.GetInvincibilityAmount()));
                     GoodsManager.ModifyInvincibilityAmount(placementTotalAmount);
                     break;
                 case "Umbrellas":
+                    StartCoroutine(AnimateUpdateToUmbrellas(placementTotalAmount, (int)GoodsManager.GetShieldAmount()));
                     GoodsManager.ModifyShieldAmount(placementTotalAmount);
                     break;
             }

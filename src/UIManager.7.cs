@@ -131,12 +131,12 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         if (isActivating)
         {
             panel.gameObject.SetActive(true);
-            // For example, 125.37 s gives minutes 2, seconds 5, and hundredths 37 on the lines
+            // For example, 125.37 s gives minutes 2, seconds 05, and hundredths 37 on the lines
             // below.
             panel.transform.Find("Score/Min").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)(StatsManager.instance.highScore / 60.0)).ToString();
-            panel.transform.Find("Score/Seconds").GetComponent<TextMeshProUGUI>().text = ((int)(StatsManager.instance.highScore % 60)).ToString();
+            panel.transform.Find("Score/Seconds").GetComponent<TextMeshProUGUI>().text = ((int)(StatsManager.instance.highScore % 60)).ToString("00");
             double milliseconds = StatsManager.instance.highScore - Math.Truncate(StatsManager.instance.highScore);
-            panel.transform.Find("Score/Milliseconds").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)Math.Truncate(milliseconds * 100));
+            panel.transform.Find("Score/Milliseconds").GetComponent<TextMeshProUGUI>().text = string.Format("{0:00}", (int)Math.Truncate(milliseconds * 100));
 
             panel.Play("In");
             while (!panel.GetCurrentAnimatorStateInfo(0).IsName("In"))
@@ -268,15 +268,18 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                 }
 
                 // Hides the panel with a clip chosen by phase. It runs only while the panel is
-                // active.
-                panel.Play(aniName);
-                while (!panel.GetCurrentAnimatorStateInfo(0).IsName(aniName))
+                // active; a phase with no clip hides it at once.
+                if (aniName != string.Empty)
                 {
-                    yield return null;
-                }
-                while (panel.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)
-                {
-                    yield return null;
+                    panel.Play(aniName);
+                    while (!panel.GetCurrentAnimatorStateInfo(0).IsName(aniName))
+                    {
+                        yield return null;
+                    }
+                    while (panel.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)
+                    {
+                        yield return null;
+                    }
                 }
                 panel.gameObject.SetActive(false);
             }
@@ -445,8 +448,8 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
             scoreTransform.Find("MinDelimiter").GetComponent<TextMeshProUGUI>().text = string.Empty;
             scoreTransform.Find("Seconds").GetComponent<TextMeshProUGUI>().text = string.Format("{0:0}", ts.Seconds % 60);
         }
-        // Milliseconds / 10 gives hundredths, 0–99.
-        scoreTransform.Find("Milliseconds").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", ts.Milliseconds / 10);
+        // Milliseconds / 10 gives hundredths, "00" to "99".
+        scoreTransform.Find("Milliseconds").GetComponent<TextMeshProUGUI>().text = string.Format("{0:00}", ts.Milliseconds / 10);
     }
 
     /// <summary>

@@ -113,10 +113,11 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
     public static IEnumerator DisplayPowerupHint()
     {
-        // These arrows are found by an absolute scene path under the overlay camera, not under
-        // Camera.main as elsewhere in this class.
-        var animatorInvinc = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Invincible/HintArrow").GetComponent<Animator>();
-        var animatorShield = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Shield/HintArrow").GetComponent<Animator>();
+        // These arrows are found under their buttons by an absolute scene path under the overlay
+        // camera, not under Camera.main as elsewhere in this class; an arrow is inactive until
+        // shown, so GameObject.Find alone would miss it.
+        var animatorInvinc = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Invincible").transform.Find("HintArrow").GetComponent<Animator>();
+        var animatorShield = GameObject.Find("UI Camera (Overlay)/Canvas/Powerups/Shield").transform.Find("HintArrow").GetComponent<Animator>();
 
         // The arrows are activated before the checks, so isActiveAndEnabled below depends only on
         // their parents and the Animator component.
@@ -223,9 +224,12 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
             if (animate == true)
             {
                 panel.GetComponent<Animator>().Play("Out");
-                // This loop runs while the state is "Out" and ends on the first frame the animator
-                // reports any other state.
-                while (panel.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Out"))
+                // Waits until the state really is "Out", then until one pass of it has played.
+                while (!panel.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Out"))
+                {
+                    yield return 0;
+                }
+                while (panel.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime < 1)
                 {
                     yield return 0;
                 }

@@ -103,6 +103,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 			playHint.GetComponent<Animator>().Play("Enabled", 0, 0);
 		} else {
 			playHint.GetComponent<Animator>().Play("Disabled", 0, 0);
+			while (!playHint.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Disabled")) {
+				yield return 0;
+			}
 			while (playHint.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime < 1f) {
 				yield return 0;
 			}
@@ -719,11 +722,13 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
     /// <summary>
     /// A failed load and an opened video both cancel the pending timeout, so the timeout notice
-    /// never appears over the ad.
+    /// never appears over the ad. A failed load also brings the back button back once the notice
+    /// is closed.
     /// </summary>
     static void OnVideoNotAvailable(String message)
     {
         StopTimeout();
+        Instance.DisplayBack(true);
     }
 
     static void OnVideoOpened()

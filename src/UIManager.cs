@@ -450,8 +450,8 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                 animator.transform.Find("BestTime/Time/:").gameObject.SetActive(false);
                 animator.transform.Find("BestTime/Time/Seconds").GetComponent<TMPro.TextMeshProUGUI>().text = $" {bestTime.Seconds % 60:0}";
             }
-            // Dividing milliseconds by 10 shows hundredths of a second, so 340 ms becomes "34".
-            animator.transform.Find("BestTime/Time/Milliseconds").GetComponent<TMPro.TextMeshProUGUI>().text = $"{bestTime.Milliseconds / 10}";
+            // Dividing milliseconds by 10 shows hundredths of a second, so 340 ms becomes "34" and 40 ms "04".
+            animator.transform.Find("BestTime/Time/Milliseconds").GetComponent<TMPro.TextMeshProUGUI>().text = $"{bestTime.Milliseconds / 10:00}";
             animator.transform.Find("BestTime/Wave").GetComponent<TMPro.TextMeshProUGUI>().text = $" Wave {XPManager.Instance.GetWaveLevel(StatsManager.instance.highScore)}";
 
             animator.gameObject.SetActive(true);

@@ -107,7 +107,7 @@ public class UIManagerTests : GameTest
 		player.UsePowerUp += used.Add;
 		const string P = "UI Camera (Overlay)/Canvas/Powerups";
 		Ui(P, "|A", "/Invincible|BA", "/Invincible/Text|T", "/Invincible/Background|A", "/Invincible/Sound/Shimmer|S",
-			"/Shield|BA", "/Shield/Text|T", "/Shield/Background|A");
+			"/Shield|BA", "/Shield/Text|T", "/Shield/Background|A", "/Shield/Sound/Shimmer|S");
 		GameLoop.phase = GamePhase.Menu;
 		Run(() => ui.DisplayRightPanel("Powerups"), 40);
 		var candy = GameObject.Find(P + "/Invincible");
@@ -241,7 +241,7 @@ public class UIManagerTests : GameTest
 		Social.ReportedProgress.Clear();
 		var ui = Game();
 		StoreScreen(StoreScene.Goods(250, Stock(GoodType.SHIELD01, 5, 200)));
-		Ui("UI Camera (Overlay)/Canvas/Powerups", "|A", "/Shield|BA", "/Shield/Text|T", "/Invincible|B", "/Invincible/Text|T", "/Invincible/Sound/Pop|S");
+		Ui("UI Camera (Overlay)/Canvas/Powerups", "|A", "/Shield|BA", "/Shield/Text|T", "/Shield/Sound/Pop|S", "/Invincible|B", "/Invincible/Text|T");
 		foreach (var modal in new[] { "Modal1", "Modal2" })
 			Ui("WorldUI/ResultModals/" + modal, "|A", "/Scroll View/Cancel|B", "/Scroll View/Viewport/Content/Heading|T", "/Scroll View/Viewport/Content/Amount|T",
 				"/Scroll View/Viewport/Content/Flavor|T", "/Scroll View/Viewport/Content/Buttons/Cancel|B", "/Scroll View/Viewport/Content/Buttons/Confirm|B");

@@ -101,6 +101,11 @@ namespace EvmeLor
             }
         }
 
+        void OnDestroy()
+        {
+            NativeShare.NativeShareComplete -= this.OnNativeShareComplete;
+        }
+
         // A frame after Start, when every Start has run: the achievements that listen for the app
         // open and the sign-in subscribe in GameLoop.Start.
         System.Collections.IEnumerator Start()

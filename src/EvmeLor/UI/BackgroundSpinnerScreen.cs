@@ -17,7 +17,7 @@ namespace EvmeLor.UI
         /// its own camera.
         /// </summary>
         private static GameObject _spinnerScreenPrefab;
-        private bool _isSpinnerClosing;
+        private static bool _isSpinnerClosing;
         private GameObject _camera;
         private bool _isTransparent;
 
@@ -68,6 +68,13 @@ namespace EvmeLor.UI
 
         public IPromise Show()
         {
+            // Showing while a Hide is still closing the overlay waits for that Hide to finish, so
+            // the overlay is shown again instead of being deactivated under this caller.
+            if (_isSpinnerClosing && SpinnerScreenPrefab.activeInHierarchy)
+            {
+                return promiseTimer.WaitUntil(_ => !_isSpinnerClosing).Then(() => Show());
+            }
+
             // Showing an overlay that is already visible is a no-op, so the first caller's look
             // stays in place.
             if (SpinnerScreenPrefab.activeInHierarchy)
@@ -75,8 +82,8 @@ namespace EvmeLor.UI
                 return Promise.Resolved();
             }
 
-            // Alpha 191 sits outside Color's 0 to 1 range, so it behaves as fully opaque.
-            float overlayAlpha = 191.0f;
+            // Alpha 191 of 255, as Color takes it from 0 to 1.
+            float overlayAlpha = 191.0f / 255.0f;
             bool shouldEnableAnimator = true;
 
             if (_isTransparent)
@@ -192,8 +199,8 @@ namespace EvmeLor.UI
 
         public IPromise Hide()
         {
-            // _isSpinnerClosing makes overlapping Hide calls resolve right away instead of running
-            // the close twice.
+            // _isSpinnerClosing, shared as the overlay is, makes overlapping Hide calls resolve
+            // right away instead of running the close twice.
             if (!_isSpinnerClosing && SpinnerScreenPrefab.activeInHierarchy)
             {
                 _isSpinnerClosing = true;

@@ -19,7 +19,7 @@ namespace EvmeLor.UI.Animation
             options.animator = options.animator ?? animator;
             if (options.animator == null)
             {
-                throw new ArgumentNullException("You must pass in an animator!", "animator");
+                throw new ArgumentNullException("animator", "You must pass in an animator!");
             }
             options.animation = options.animation ?? animation;
 
@@ -27,16 +27,14 @@ namespace EvmeLor.UI.Animation
             // wait cannot hang after something else disables it.
             if (options.disableOnExit)
             {
-                // These closures use the animator argument and animation name, not
-                // options.animator, so they read that animator even when options supplied a
-                // different one.
-                options.hasAnimationStarted = options.hasAnimationStarted ?? (() => !animator.gameObject.activeInHierarchy || animator.GetCurrentAnimatorStateInfo(0).IsName(animation));
-                options.hasAnimationFinished = options.hasAnimationFinished ?? (() => !animator.gameObject.activeInHierarchy || animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f);
+                // These closures read the animator and animation that are played, from options.
+                options.hasAnimationStarted = options.hasAnimationStarted ?? (() => !options.animator.gameObject.activeInHierarchy || options.animator.GetCurrentAnimatorStateInfo(0).IsName(options.animation));
+                options.hasAnimationFinished = options.hasAnimationFinished ?? (() => !options.animator.gameObject.activeInHierarchy || options.animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f);
             }
             else
             {
-                options.hasAnimationStarted = options.hasAnimationStarted ?? (() => animator.GetCurrentAnimatorStateInfo(0).IsName(animation));
-                options.hasAnimationFinished = options.hasAnimationFinished ?? (() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f);
+                options.hasAnimationStarted = options.hasAnimationStarted ?? (() => options.animator.GetCurrentAnimatorStateInfo(0).IsName(options.animation));
+                options.hasAnimationFinished = options.hasAnimationFinished ?? (() => options.animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f);
             }
 
             // Applies the speed to the whole Animator, and the speed stays set after this
