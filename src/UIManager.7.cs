@@ -167,7 +167,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
     /// <summary>
     /// Picks the score-panel transition from the current and previous phase. A null name keeps the
-    /// panel untouched. An empty name shows the panel without playing a clip.
+    /// panel untouched. An empty name shows or hides the panel without playing a clip.
     /// </summary>
     public static IEnumerator DisplayScore(bool isActivating)
     {

@@ -255,6 +255,13 @@ public class GameLoopTests : GameTest
 		var anvil = GameObject.Find("/Props/Anvil");
 		Assert.Equal(PropType.Anvil, anvil.GetComponent<Prop>().type);
 		Assert.True(anvil.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Fall"));
+
+		// A second before the wave ends the power-up hint arrows, inactive until then, come up.
+		foreach (var power in new[] { "Invincible", "Shield" })
+			Scene.Child(Canvas + "Powerups/" + power + "/HintArrow", typeof(Animator)).SetActive(false);
+		StateTests.SetScore(29.5);
+		Frames(2);
+		Assert.True(GameObject.Find(Canvas + "Powerups/Shield/HintArrow").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("In"));
 	}
 
 	[Fact]

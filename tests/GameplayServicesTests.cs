@@ -90,12 +90,13 @@ public class GameplayServicesTests : GameTest
 
 		DateTime now = DateTime.Now;
 		notifications.AddNotification("Costume Ready!", "Come and get it", now.Date.AddHours(23.5));
-		DateTime expected = now.Date.AddHours(10).AddMinutes(59);
-		if (now > expected)
-			expected = expected.AddDays(1);
+		DateTime expected = now.Date.AddDays(1).AddHours(10).AddMinutes(59);
 		var sent = Assert.Single(LocalNotification.Scheduled);
 		Assert.Equal((1, "Costume Ready!", "Come and get it"), (sent.id, sent.title, sent.message));
 		Assert.InRange(now.AddSeconds(sent.delay), expected.AddSeconds(-2), expected.AddSeconds(1));
+		// 02:00 two days on moves to 10:59 of that day.
+		notifications.AddNotification("Costume Ready!", "Come and get it", now.Date.AddDays(2).AddHours(2));
+		Assert.InRange(now.AddSeconds(LocalNotification.Scheduled[1].delay), expected.AddDays(1).AddSeconds(-2), expected.AddDays(1).AddSeconds(1));
 	}
 
 	[Fact]
@@ -172,6 +173,13 @@ public class GameplayServicesTests : GameTest
 		Assert.False(ads.IsRewardVideoStillPlaying() || AudioListener.pause);
 		Assert.Equal(50u, GoodsManager.GetCurrencyAmount());
 		Assert.Equal(new[] { "Watch Video from Store", "Upsell Video Rewarded" }, FB.LoggedEvents.Select(e => e.name));
+
+		// Out of the store and the upsell, as on the results screen, the video plays as well.
+		GameLoop.phase = GamePhase.Results;
+		closed = false;
+		ads.ShowRewardVideo(() => closed = true);
+		Frames(10);
+		Assert.True(closed && !AudioListener.pause);
 	}
 
 	[Fact]

@@ -144,9 +144,15 @@ public class PlayerTests : GameTest
 		umbrella.MaxValue = 2;
 		umbrella.NativeAchievementId = "umbrella";
 
+		var choir = player.transform.Find("Sound/Invincible/Choir").GetComponent<AudioSource>();
+		choir.clip = new AudioClip { length = 1f };
 		player.ActivatePowerup(GoodType.INVINCIBILITY00);
 		Frames(2);
 		Assert.True(player.isInvincible);
+		// The choir follows the gulp by 0.05 s.
+		Assert.False(choir.isPlaying);
+		Frames(3);
+		Assert.True(choir.isPlaying);
 		player.OnCollisionEnter2D(HitBy("Anvil"));
 		Assert.True(player.isAlive);
 		Frames(150);
