@@ -722,13 +722,11 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
     /// <summary>
     /// A failed load and an opened video both cancel the pending timeout, so the timeout notice
-    /// never appears over the ad. A failed load also brings the back button back once the notice
-    /// is closed.
+    /// never appears over the ad.
     /// </summary>
     static void OnVideoNotAvailable(String message)
     {
         StopTimeout();
-        Instance.DisplayBack(true);
     }
 
     static void OnVideoOpened()
