@@ -65,7 +65,8 @@ public class CostumeRadialController : MonoBehaviour
 
         GetComponent<Animator>().Play("Throb", 0, 0);
         _nextProgress.SetActive(true);
-        // The "Next" image starts at the fill before the boost.
+        // The caller has already moved the timer, so this is the boosted fill: the "Next" image
+        // shows it at once and the current fill follows after half a second.
         _nextProgress.GetComponent<Image>().fillAmount = initialValue;
         _currentProgress.DOFillAmount(initialValue, 0.25f).SetDelay(0.5f).OnComplete(OnBoostComplete);
     }

@@ -33,10 +33,10 @@ namespace EvmeLor.UI {
             if (HasOptedIn)
                 intro = "ClickOff";
 
-            // Done re-registers listeners only on success, so a failed toggle leaves the button
-            // unresponsive.
+            // A failed toggle is logged, and the listeners come back either way.
             AnimationHelper.RunAnimation(_buttonAnimator, intro, options)
                     .Then(() => ToggleNotifications())
+                    .Catch(e => Logger.LogError(e))
                     .Done(() => RegisterListeners());
         }
 
