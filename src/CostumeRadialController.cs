@@ -47,8 +47,8 @@ public class CostumeRadialController : MonoBehaviour
         float remainingTicks = _costumeTimer.RemainingTime.Ticks;
         // Elapsed share, e.g. 12-minute tier with 3 minutes left gives 1 - 3/12 = 0.75; a negative
         // remaining time exceeds 1, hence the clamp.
-        float ratioRemaining = (1 - (remainingTicks/tierTicks));
-        return Mathf.Clamp(ratioRemaining, 0, 1);
+        float ratioElapsed = (1 - (remainingTicks/tierTicks));
+        return Mathf.Clamp(ratioElapsed, 0, 1);
     }
 
     void OnEnable() {

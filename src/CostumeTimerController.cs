@@ -240,10 +240,10 @@ public class CostumeTimerController : MonoBehaviour
 
 	private void ShowFlareRotations()
 	{
-		var animation1 = _costumeReady.transform.Find("NowFlare1").GetComponent<Animator>();
-		var animation2 = _costumeReady.transform.Find("NowFlare2").GetComponent<Animator>();
-		animation1.Play("Rotate");
-		animation2.Play("Rotate2");
+		var flare1Animator = _costumeReady.transform.Find("NowFlare1").GetComponent<Animator>();
+		var flare2Animator = _costumeReady.transform.Find("NowFlare2").GetComponent<Animator>();
+		flare1Animator.Play("Rotate");
+		flare2Animator.Play("Rotate2");
 	}
 
 	private void ShowLeftText(string text)

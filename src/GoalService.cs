@@ -51,9 +51,9 @@ public class GoalService : ITipService
         var ordered = _goalCategories.OrderBy(item => _random.Next());
 
         Goal goal = null;
-        foreach (Func<Goal> threshold in ordered)
+        foreach (Func<Goal> category in ordered)
         {
-            goal = threshold();
+            goal = category();
             if (goal != null)
             {
                 break;

@@ -86,10 +86,8 @@ public class NotificationManager : MonoBehaviour, INotifications
             // The new time is 10:59 on the requested date if the requested time is not past
             // 10:59, otherwise 10:59 the day after, so 23:30 yields 10:59 the next day.
             System.DateTime current = fireDate;
-            System.DateTime test = new System.DateTime(current.Year, current.Month, current.Day, BLACKOUT_END.Hours, BLACKOUT_END.Minutes, BLACKOUT_END.Seconds);
-            System.DateTime result = (current <= test) ? test : test.AddDays(1);
-
-            fireDate = result;
+            System.DateTime blackoutEnd = new System.DateTime(current.Year, current.Month, current.Day, BLACKOUT_END.Hours, BLACKOUT_END.Minutes, BLACKOUT_END.Seconds);
+            fireDate = (current <= blackoutEnd) ? blackoutEnd : blackoutEnd.AddDays(1);
         }
 
         if (IsRegistered && fireDate > System.DateTime.Now)

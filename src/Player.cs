@@ -387,7 +387,7 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 			() => { 
 				for(int e = 0; e < effectsTarget.Length; e++)
 				{
-					effects[e] = ((GameObject)Instantiate(effectsTarget[e].gameObject, transform.position - 2f * Vector3.forward, Quaternion.identity)).GetComponent<ParticleSystem>();
+					effects[e] = Instantiate(effectsTarget[e].gameObject, transform.position - 2f * Vector3.forward, Quaternion.identity).GetComponent<ParticleSystem>();
 					
 					GameObject fxPool = GameObject.Find("/FXPool");
 					if(!fxPool)
@@ -405,11 +405,11 @@ public class Player : MonoBehaviour, IBlockWithPowerUp, IEventSource, IUsePowerU
 
 	public void SpawnSmoke()
 	{
-		GameObject theElectricity = Instantiate(Resources.Load("FX/Smoke"), transform.position -new Vector3(0, 0, 1) * 1f, Quaternion.Euler(270, 0, 0)) as GameObject;
-		theElectricity.transform.parent = GameObject.Find("/FX").transform;
+		GameObject smoke = Instantiate(Resources.Load("FX/Smoke"), transform.position -new Vector3(0, 0, 1) * 1f, Quaternion.Euler(270, 0, 0)) as GameObject;
+		smoke.transform.parent = GameObject.Find("/FX").transform;
 
-		theElectricity = Instantiate(Resources.Load("FX/SmokeTextured"), transform.position -new Vector3(0, 0, 1) * 1f, Quaternion.Euler(270, 0, 0)) as GameObject;
-		theElectricity.transform.parent = GameObject.Find("/FX").transform;
+		smoke = Instantiate(Resources.Load("FX/SmokeTextured"), transform.position -new Vector3(0, 0, 1) * 1f, Quaternion.Euler(270, 0, 0)) as GameObject;
+		smoke.transform.parent = GameObject.Find("/FX").transform;
 	}
 
 	private void Orient()

@@ -80,7 +80,7 @@ public class PoolManager : MonoBehaviour
             {
                 // New objects appear at the Props object's position and join the pool at once, so
                 // they can be reused after ReturnEnemy deactivates them.
-                go = Instantiate(Resources.Load<GameObject>(prefabPath), GameObject.Find("/Props").transform.position, Quaternion.identity) as GameObject;
+                go = Instantiate(Resources.Load<GameObject>(prefabPath), GameObject.Find("/Props").transform.position, Quaternion.identity);
                 go.name = type.ToString();
 
                 enemies.Add(go);

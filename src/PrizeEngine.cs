@@ -50,7 +50,7 @@ public class PrizeEngine
 
     public static int[] Roll(uint packagePoints, int peachesFed, ICostumeTimer costumeTimer, IInventory inventory) 
 	{
-        int[] array = null;
+        int[] result = null;
 
 		// A costume prize comes before any currency roll whenever one is ready and available.
 		if (costumeTimer.IsCostumeReady && costumeTimer.HasCostumeAvailable)
@@ -59,7 +59,7 @@ public class PrizeEngine
 			Costume prize = inventory.UnownedCostumes.ElementAt(rnd.Next(inventory.UnownedCostumes.Count()));
 			// Result layout is {kind, value}: 4 for currency with its amount, 6 for costume with
 			// its type.
-			array= new int[]{6, (int)prize.Type};
+			result= new int[]{(int)Recommendation.Costume, (int)prize.Type};
         }
 		else if (packagePoints > 0) 
 		{
@@ -72,16 +72,16 @@ public class PrizeEngine
 			int rndN = UnityEngine.Random.Range (0, max-min) + 1;
 
 			if (rndN <= max - min) {
-				array = new int[]{ 4, moniesPrize [tier] };
+				result = new int[]{ (int)Recommendation.Monies, moniesPrize [tier] };
 			}
-			array [1] += CalculatePeachBonus (peachesFed);
+			result [1] += CalculatePeachBonus (peachesFed);
 			// Random spread from -10 up to 24, then floored at 5; for example tier 0 with no
 			// peaches gives 5 + (-10) = -5, raised to 5.
-			array [1] += UnityEngine.Random.Range(-10,25);
-			array [1] = Math.Max (5, array [1]);
+			result [1] += UnityEngine.Random.Range(-10,25);
+			result [1] = Math.Max (5, result [1]);
 		}
 
-		return array;
+		return result;
     }
 
 	private static int CalculatePeachBonus(int peachCount){
@@ -100,18 +100,18 @@ public class PrizeEngine
 	private static int FindTier(uint packagePoints)
 	{
 		int tier = 0;
-		var flag = false;
+		var found = false;
 		for (var i = 0; i < _tiers.Length; i++)
 		{
 			if (packagePoints < _tiers[i])
 			{
 				tier = i - 1;
-				flag = true;
+				found = true;
 				break;
 			}
 		}
 
-		if (!flag)
+		if (!found)
 		{
 			tier = PrizeEngine.tiers.Length - 1;
 		}

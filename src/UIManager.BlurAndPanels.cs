@@ -33,9 +33,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
             .WaitFor (1f / 15f)
             .Then (() => {
                 // Align the peach screen location
-                var panel = peach.parent.transform.Find($"Stack/Board{panelNum}/Peach");
-                peach.position = panel.position;
-                peach.rotation = panel.rotation;
+                var boardPeach = peach.parent.transform.Find($"Stack/Board{panelNum}/Peach");
+                peach.position = boardPeach.position;
+                peach.rotation = boardPeach.rotation;
                 peach.gameObject.SetActive(true);
                 // Both tweens below take startTime from the method call, not from here. The first
                 // 1/15 s of each duration has already passed by the time the peach shows.
@@ -183,8 +183,8 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
     public IPromise UnblurScene() {
         var startTime = Time.time;
         const float duration = (1f / 3f);
-        var blurParent = Camera.main.transform.Find("BlurParent/BlurCamera");
-        var blurCamera = blurParent.GetComponent<Camera>();
+        var blurCameraTransform = Camera.main.transform.Find("BlurParent/BlurCamera");
+        var blurCamera = blurCameraTransform.GetComponent<Camera>();
         var blurCameraBlurComponent = blurCamera.GetComponent<BlurOptimized>();
 
         return
@@ -378,26 +378,26 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
     IPromise DisplayShelfItemClickPromise(int id){
         EvmeLor.Logger.Log("DisplayShelfItemClickPromise");
 
-        var name = string.Empty;
+        var eventName = string.Empty;
 
         switch(id){
             case 0:
-                name = "Store Coin Shelf Clicked";
+                eventName = "Store Coin Shelf Clicked";
                 break;
             case 1:
-                name = "Store Candy Shelf Clicked";
+                eventName = "Store Candy Shelf Clicked";
                 break;
             case 2:
-                name = "Store Umbrella Shelf Clicked";
+                eventName = "Store Umbrella Shelf Clicked";
                 break;
         }
 
-        AnalyticsLogger.LogEvent(name);
+        AnalyticsLogger.LogEvent(eventName);
 
         EvmeLor.Logger.Log("Setting WorldUI Canvas sorting order to: 11");
-        var StoreScreen0 = GameObject.Find("/WorldUI").GetComponent<Canvas>();
+        var worldUiCanvas = GameObject.Find("/WorldUI").GetComponent<Canvas>();
         // Sorting order 11 raises the WorldUI canvas so the store draws over the other canvases.
-        StoreScreen0.sortingOrder = 11;
+        worldUiCanvas.sortingOrder = 11;
 
         var StoreScreenAnimator = GameObject.Find("/WorldUI").transform.Find("StoreScreen0").GetComponent<Animator>();
 

@@ -381,9 +381,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         TextMeshProUGUI hintText = GameObject.Find("UI Camera (Overlay)").transform.Find("Canvas/CostumeSelect/CostumeHint").GetComponent<TextMeshProUGUI>();
         var startTime = Time.time;
         var ramp      = 0f;
-        var timescale = 0.45f;
-        Color tr = new Color(1f, 1f, 1f, 0.71f);
-        Color so = new Color(1f, 1f, 1f, 0f);
+        var duration = 0.45f;
+        Color targetColor = new Color(1f, 1f, 1f, 0.71f);
+        Color startColor = new Color(1f, 1f, 1f, 0f);
 
         Promise
                .Resolved()
@@ -395,11 +395,11 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                {
                    return _promiseTimer.WaitUntil((time) =>
                    {
-                       ramp = Mathf.Clamp01((Time.time - startTime) / timescale);
-                       hintText.color = Color.Lerp(so, tr, ramp);
+                       ramp = Mathf.Clamp01((Time.time - startTime) / duration);
+                       hintText.color = Color.Lerp(startColor, targetColor, ramp);
                        // Stops early if the hint has been deactivated elsewhere, so the fade does
                        // not keep writing colour to a hidden object.
-                       return Time.time >= startTime + timescale || hintText.gameObject.activeSelf == false;
+                       return Time.time >= startTime + duration || hintText.gameObject.activeSelf == false;
                    });
                });
 
@@ -411,9 +411,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         TextMeshProUGUI hintText = GameObject.Find("UI Camera (Overlay)").transform.Find("Canvas/CostumeSelect/CostumeHint").GetComponent<TextMeshProUGUI>();
         var startTime = Time.time;
         var ramp      = 0f;
-        var timescale = 0.45f;
-        Color tr = new Color(1f, 1f, 1f, 0f);
-        Color so = new Color(1f, 1f, 1f, 0.71f);
+        var duration = 0.45f;
+        Color targetColor = new Color(1f, 1f, 1f, 0f);
+        Color startColor = new Color(1f, 1f, 1f, 0.71f);
 
         return Promise
                .Resolved()
@@ -421,10 +421,10 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                {
                    return _promiseTimer.WaitUntil((time) =>
                    {
-                       ramp = Mathf.Clamp01((Time.time - startTime) / timescale);
-                       hintText.color = Color.Lerp(so, tr, ramp);
+                       ramp = Mathf.Clamp01((Time.time - startTime) / duration);
+                       hintText.color = Color.Lerp(startColor, targetColor, ramp);
                        // The fade to zero alpha also stops if the object is already inactive.
-                       return Time.time >= startTime + timescale || hintText.gameObject.activeSelf == false;
+                       return Time.time >= startTime + duration || hintText.gameObject.activeSelf == false;
                    });
                })
                .Then(() =>
@@ -463,8 +463,8 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                {
                    // The store music is set only after the camera has reached the Store state.
                    GameObject soundtracks = Camera.main.transform.Find("Soundtracks").gameObject;
-                   AudioSource clip = soundtracks.transform.Find("Store").GetComponent<AudioSource>();
-                   EvmeLor.AudioManager.Instance.soundTrack = clip;
+                   AudioSource soundtrack = soundtracks.transform.Find("Store").GetComponent<AudioSource>();
+                   EvmeLor.AudioManager.Instance.soundTrack = soundtrack;
                });
     }
 
@@ -484,9 +484,9 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         // parented under its OverlayBackground.
         spinnerScreen = Instantiate(Resources.Load("UI/ExternalWaitScreen", typeof(GameObject))) as GameObject;
         spinnerScreen.name = "ExternalWaitScreen";
-        GameObject c = GameObject.Find("Main Camera");
+        GameObject mainCamera = GameObject.Find("Main Camera");
         // Parented to the main camera so it shares the camera's UI.
-        spinnerScreen.transform.SetParent(c.transform);
+        spinnerScreen.transform.SetParent(mainCamera.transform);
 
         twitterDialog = Instantiate(Resources.Load("UI/TweetModal", typeof(GameObject))) as GameObject;
         twitterDialog.name = "TweetModal";
@@ -496,10 +496,10 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         twitterDialog.transform.SetParent(t);
 
         GameObject overlayBackground = spinnerScreen.transform.Find("OverlayBackground").gameObject;
-        GameObject prefab = Instantiate(Resources.Load("UI/GenericModal", typeof(GameObject))) as GameObject;
-        prefab.name = "GenericModal";
-        prefab.transform.SetParent(overlayBackground.transform);
-        genericModal = prefab;
+        GameObject modal = Instantiate(Resources.Load("UI/GenericModal", typeof(GameObject))) as GameObject;
+        modal.name = "GenericModal";
+        modal.transform.SetParent(overlayBackground.transform);
+        genericModal = modal;
     }
 
     public static IEnumerator DisplayMenu(bool isActivating)
@@ -507,8 +507,8 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         if (isActivating)
         {
             GameObject soundtracks = Camera.main.transform.Find("Soundtracks").gameObject;
-            AudioSource clip = soundtracks.transform.Find("Title").GetComponent<AudioSource>();
-            EvmeLor.AudioManager.Instance.soundTrack = clip;
+            AudioSource soundtrack = soundtracks.transform.Find("Title").GetComponent<AudioSource>();
+            EvmeLor.AudioManager.Instance.soundTrack = soundtrack;
 
             StartCoroutine(DisplayLogo(true));
             StartCoroutine(DisplayOptions(true, false));
@@ -643,18 +643,18 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
     public static IEnumerator AnimateUpdateToCandies(int rewardAmount, int currentAmount)
     {
-        TMPro.TextMeshProUGUI walletTextComponent = GameObject.Find("UI Camera (Overlay)/Canvas").transform.Find("Powerups/Invincible/Text").GetComponent<TMPro.TextMeshProUGUI>();
+        TMPro.TextMeshProUGUI candiesTextComponent = GameObject.Find("UI Camera (Overlay)/Canvas").transform.Find("Powerups/Invincible/Text").GetComponent<TMPro.TextMeshProUGUI>();
         AudioSource source = GameObject.Find("/WorldUI/Sounds/Pop").GetComponent<AudioSource>();
 
-        yield return AnimateUpdateToGoods(walletTextComponent, rewardAmount, currentAmount, source);
+        yield return AnimateUpdateToGoods(candiesTextComponent, rewardAmount, currentAmount, source);
     }
 
     public static IEnumerator AnimateUpdateToUmbrellas(int rewardAmount, int currentAmount)
     {
-        TMPro.TextMeshProUGUI walletTextComponent = GameObject.Find("UI Camera (Overlay)/Canvas").transform.Find("Powerups/Shield/Text").GetComponent<TMPro.TextMeshProUGUI>();
+        TMPro.TextMeshProUGUI umbrellasTextComponent = GameObject.Find("UI Camera (Overlay)/Canvas").transform.Find("Powerups/Shield/Text").GetComponent<TMPro.TextMeshProUGUI>();
         AudioSource source = GameObject.Find("/WorldUI/Sounds/Pop").GetComponent<AudioSource>();
 
-        yield return AnimateUpdateToGoods(walletTextComponent, rewardAmount, currentAmount, source);
+        yield return AnimateUpdateToGoods(umbrellasTextComponent, rewardAmount, currentAmount, source);
     }
 
     public static IEnumerator AnimateUpdateToGoods(TMPro.TextMeshProUGUI goodsTextComponent, int rewardAmount, int currentAmount, AudioSource source, bool accentedEndSound = true)

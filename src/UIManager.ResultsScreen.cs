@@ -183,7 +183,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         }).Then(() => promiseTimer.WaitUntil((timeData) =>
         {
             float u = Mathf.Clamp01((Time.time - startTime) / duration);
-            uint counter = (uint)((float)(StatsManager.instance.currencyCurrent) * u);
+            uint counter = (uint)(StatsManager.instance.currencyCurrent * u);
             text.text = $" +{counter}";
             if (counter != counterPrev)
             {

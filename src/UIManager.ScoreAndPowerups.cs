@@ -719,7 +719,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
 
         // Bonus = currency collected this wave × the one-time multiplier, truncated, never below
         // 8. For example, 40 × 1.5 gives 60, and 3 × 1.5 gives 4, which is raised to 8.
-        int reward = (int)((float)StatsManager.instance.currencyWave * LootManager.instance.waveOneTimeRewardMult);
+        int reward = (int)(StatsManager.instance.currencyWave * LootManager.instance.waveOneTimeRewardMult);
         reward = Mathf.Max(8, reward);
         StatsManager.instance.currencyCurrent += (uint)reward;
         EvmeLor.Logger.Log(string.Format("Collected: {0}\nReward: {1}", StatsManager.instance.currencyWave, reward));
@@ -740,7 +740,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         while (Time.time <= (startTime + 0.5f))
         {
             float ramp = (Time.time - startTime) / 0.5f;
-            Camera.main.transform.Find("UI/Elements/Score/Text/Nabbed/Amount").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)((float)StatsManager.instance.currencyWave*ramp));
+            Camera.main.transform.Find("UI/Elements/Score/Text/Nabbed/Amount").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)(StatsManager.instance.currencyWave*ramp));
             Camera.main.transform.Find("UI/Sounds/CurrencyTicker").GetComponent<AudioSource>().PlayOneShot(Camera.main.transform.Find("UI/Sounds/CurrencyTicker").GetComponent<AudioSource>().clip, 0.2f);
             yield return null;
         }

@@ -322,7 +322,6 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
     public static IEnumerator SetGoods(float span=0.0f)
     {
         TextMeshProUGUI text = null;
-        uint amount = 0;
 
         // Counters can only be filled once the goods inventory exists, so this waits frame by
         // frame until it does.
@@ -349,8 +348,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                     continue;
             }
 
-            amount = good.Amount;
-            text.text = Instance.FormatGoodAmount((int)amount);
+            text.text = Instance.FormatGoodAmount((int)good.Amount);
             // A positive span only adds a one-frame pause after each counter; its size is not
             // otherwise used.
             if (span > 0.0f)
@@ -374,8 +372,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         {
             DisplayStock(true);
 
-            Animator animator = null;
-            animator = Camera.main.GetComponent<Animator>();
+            Animator animator = Camera.main.GetComponent<Animator>();
             // The camera animator moves to the store view. The store soundtrack is assigned only
             // once the "Store" state is reached.
             animator.SetBool("toStore", true);

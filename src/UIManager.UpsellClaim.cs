@@ -338,61 +338,57 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
         return Promise.Resolved()
             .ThenAll(delegate ()
             {
-                IPromise[] promiseArray = new IPromise[2];
-                // Hiding the claim button runs in parallel with the goat and egg. Those start 1/6
-                // s after the click, rather than after the button animation ends.
-                promiseArray[0] = promiseTimer.WaitUntil(delegate (TimeData _) { return button.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime >= 1; })
-                    .Then(delegate () { button.gameObject.SetActive(false); });
-                promiseArray[1] = promiseTimer.WaitFor(1f / 6f)
-                    .ThenAll(delegate ()
-                    {
-                        IPromise[] promiseArray11 = new IPromise[2];
-                        promiseArray11[0] = DisplayGoatPoop();
-                        promiseArray11[1] = DropEgg();
-                        return promiseArray11;
-                    });
-                return promiseArray;
-            })
-            .ThenAll(delegate ()
-            {
-                IPromise[] promiseArray2 = new IPromise[2];
-                promiseArray2[0] = HideUpsell(true);
-                promiseArray2[1] = RotateEgg();
-                return promiseArray2;
-            })
-            .ThenAll(delegate ()
-            {
-                IPromise[] promiseArray3 = new IPromise[2];
-                promiseArray3[0] = ShatterEgg();
-                // roll[0] is the prize Recommendation and roll[1] is its amount, or for a costume
-                // the costume type id.
-                promiseArray3[1] = DisplayPrize((Recommendation)roll[0], roll[1])
-                    .Then(delegate ()
-                    {
-                        int rewardAmount = roll[1];
-                        int originalPoints;
-                        switch ((Recommendation)roll[0])
+                return new IPromise[]
+                {
+                    // Hiding the claim button runs in parallel with the goat and egg. Those start 1/6
+                    // s after the click, rather than after the button animation ends.
+                    promiseTimer.WaitUntil(delegate (TimeData _) { return button.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime >= 1; })
+                        .Then(delegate () { button.gameObject.SetActive(false); }),
+                    promiseTimer.WaitFor(1f / 6f)
+                        .ThenAll(delegate ()
                         {
-                            default:
-                                break;
-                            case Recommendation.Monies:
-                                // The old balance is read before the change, so the counter can
-                                // animate from the old value up to the new one.
-                                originalPoints = (int)GoodsManager.GetCurrencyAmount();
-                                GoodsManager.ModifyCurrencyAmount(rewardAmount);
-                                StartCoroutine(AnimateUpdateToMonies(rewardAmount, (int)originalPoints));
-                                break;
-                            case Recommendation.Costume:
-                                Costume costume = CostumeDataManager.Costumes.FirstOrDefault(c => (int)c.Type == rewardAmount);
-                                GoodsManager.UnlockCostume(costume);
-                                break;
-                        }
+                            return new IPromise[] { DisplayGoatPoop(), DropEgg() };
+                        })
+                };
+            })
+            .ThenAll(delegate ()
+            {
+                return new IPromise[] { HideUpsell(true), RotateEgg() };
+            })
+            .ThenAll(delegate ()
+            {
+                return new IPromise[]
+                {
+                    ShatterEgg(),
+                    // roll[0] is the prize Recommendation and roll[1] is its amount, or for a costume
+                    // the costume type id.
+                    DisplayPrize((Recommendation)roll[0], roll[1])
+                        .Then(delegate ()
+                        {
+                            int rewardAmount = roll[1];
+                            int originalPoints;
+                            switch ((Recommendation)roll[0])
+                            {
+                                default:
+                                    break;
+                                case Recommendation.Monies:
+                                    // The old balance is read before the change, so the counter can
+                                    // animate from the old value up to the new one.
+                                    originalPoints = (int)GoodsManager.GetCurrencyAmount();
+                                    GoodsManager.ModifyCurrencyAmount(rewardAmount);
+                                    StartCoroutine(AnimateUpdateToMonies(rewardAmount, originalPoints));
+                                    break;
+                                case Recommendation.Costume:
+                                    Costume costume = CostumeDataManager.Costumes.FirstOrDefault(c => (int)c.Type == rewardAmount);
+                                    GoodsManager.UnlockCostume(costume);
+                                    break;
+                            }
 
-                        // Inventory is saved for every prize type, including ones the switch
-                        // ignores.
-                        GoodsManager.SaveInventory();
-                    });
-                return promiseArray3;
+                            // Inventory is saved for every prize type, including ones the switch
+                            // ignores.
+                            GoodsManager.SaveInventory();
+                        })
+                };
             });
     }
 
@@ -403,10 +399,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
             .Then(delegate () { button.gameObject.SetActive(false); })
             .ThenAll(delegate ()
             {
-                IPromise[] promiseArray = new IPromise[2];
-                promiseArray[0] = HideUpsell(false);
-                promiseArray[1] = PlayAudio("Sounds/UI/PanelSwoosh", 0.3f, 0.75f, false);
-                return promiseArray;
+                return new IPromise[] { HideUpsell(false), PlayAudio("Sounds/UI/PanelSwoosh", 0.3f, 0.75f, false) };
             });
     }
 
@@ -439,12 +432,12 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                 StatsManager.instance.ProcessUpsellClaim();
 
                 // attempt to award
-                CostumeTimer controller = new EvmeLor.CostumeTimer();
+                CostumeTimer costumeTimer = new EvmeLor.CostumeTimer();
                 CostumeTimerController costumeController = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/CostumeTimer").transform.Find("Controller").GetComponent<CostumeTimerController>();
-                roll = PrizeEngine.Roll(StatsManager.instance.packagePoints, StatsManager.instance.peachesFed, controller, GoodsManager.Instance);
+                roll = PrizeEngine.Roll(StatsManager.instance.packagePoints, StatsManager.instance.peachesFed, costumeTimer, GoodsManager.Instance);
 
                 // disable per design spec that means if you have an upsell prize "now", but get the costume prize instead, you lose that header reward
-                if (controller.IsCostumeReady && controller.HasCostumeAvailable)
+                if (costumeTimer.IsCostumeReady && costumeTimer.HasCostumeAvailable)
                 {
                     // The costume timer is reset only after the costume popup has closed, so the
                     // popup keeps its state while it is showing.
@@ -454,7 +447,7 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                     })
                     .Then(delegate ()
                     {
-                        controller.Reset();
+                        costumeTimer.Reset();
                     });
                 }
             }
@@ -541,14 +534,15 @@ public partial class UIManager : MonoBehaviour, IEventSource, IPurchaseVirtualGo
                 .Then(delegate () { return promiseTimer.WaitUntil(delegate (TimeData _) { return anim.isActiveAndEnabled && anim.GetCurrentAnimatorStateInfo(0).IsName("In" + progress); }); })
                 .ThenAll(delegate ()
                 {
-                    IPromise[] promiseArray = new IPromise[4];
-                    // The sound delays count from the moment the "In" state is entered, and are
-                    // timed to beats of that clip.
-                    promiseArray[0] = promiseTimer.WaitFor(0.3f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Platter", false); });
-                    promiseArray[1] = promiseTimer.WaitFor(0.53333336f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Pop", false); });
-                    promiseArray[2] = promiseTimer.WaitFor(0.96666664f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/EggImpact", false); });
-                    promiseArray[3] = promiseTimer.WaitFor(1.8333334f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Harp", false); });
-                    return promiseArray;
+                    return new IPromise[]
+                    {
+                        // The sound delays count from the moment the "In" state is entered, and are
+                        // timed to beats of that clip.
+                        promiseTimer.WaitFor(0.3f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Platter", false); }),
+                        promiseTimer.WaitFor(0.53333336f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Pop", false); }),
+                        promiseTimer.WaitFor(0.96666664f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/EggImpact", false); }),
+                        promiseTimer.WaitFor(1.8333334f).Then(delegate () { return PlayAudio("Sounds/UI/Upsell/Harp", false); })
+                    };
                 })
                 .Then(delegate () { return promiseTimer.WaitUntil(delegate (TimeData _) { return anim.isActiveAndEnabled && anim.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1; }); });
         }

@@ -328,16 +328,16 @@ using Logger = EvmeLor.Logger;
 
         private IPromise HideMountain()
         {
-            var goat = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/Mountain").GetComponent<Animator>();
+            var mountain = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/Mountain").GetComponent<Animator>();
             return Promise.Resolved()
                 .Then(() =>
                 {
-                    goat.Play("Out", 0, 0);
+                    mountain.Play("Out", 0, 0);
                 })
-                .Then(() => promiseTimer.WaitUntil(_ => goat.isActiveAndEnabled && goat.GetCurrentAnimatorStateInfo(0).IsName("Out")))
-                .Then(() => promiseTimer.WaitUntil(_ => goat.isActiveAndEnabled && goat.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f))
+                .Then(() => promiseTimer.WaitUntil(_ => mountain.isActiveAndEnabled && mountain.GetCurrentAnimatorStateInfo(0).IsName("Out")))
+                .Then(() => promiseTimer.WaitUntil(_ => mountain.isActiveAndEnabled && mountain.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f))
                 .Then(() => {
-                    goat.gameObject.SetActive(false);
+                    mountain.gameObject.SetActive(false);
                 });
         }
 
@@ -347,18 +347,18 @@ using Logger = EvmeLor.Logger;
         /// </summary>
         private IPromise HideClaim(bool isPrizeClaimed = false)
         {
-            var goat = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/Claim").GetComponent<Animator>();
+            var claim = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/Claim").GetComponent<Animator>();
             
             if (!isPrizeClaimed)
             {
                 return Promise.Resolved()
                     .Then(() => {
-                        goat.Play("Out", 0, 0);
+                        claim.Play("Out", 0, 0);
                     })
-                    .Then(() => promiseTimer.WaitUntil(_ => goat.isActiveAndEnabled && goat.GetCurrentAnimatorStateInfo(0).IsName("Out")))
-                    .Then(() => promiseTimer.WaitUntil(_ => goat.isActiveAndEnabled && goat.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f))
+                    .Then(() => promiseTimer.WaitUntil(_ => claim.isActiveAndEnabled && claim.GetCurrentAnimatorStateInfo(0).IsName("Out")))
+                    .Then(() => promiseTimer.WaitUntil(_ => claim.isActiveAndEnabled && claim.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f))
                     .Then(() => {
-                        goat.gameObject.SetActive(false);
+                        claim.gameObject.SetActive(false);
                     });
             }
             
@@ -558,7 +558,7 @@ using Logger = EvmeLor.Logger;
         {
             yield return new WaitForEndOfFrame();
             var board = GameObject.Find("UI Camera (Overlay)/Canvas/Upsell/Stack/Board" + panelNum + "/Text");
-            var boardText = (TextMeshProUGUI)board.GetComponent<TextMeshProUGUI>();
+            var boardText = board.GetComponent<TextMeshProUGUI>();
             TMP_FontAsset font = (TMP_FontAsset)Resources.Load("Cloudy_Updated/Cloudy_1016_Recessed", typeof(TMP_FontAsset));
             boardText.font = font;
             boardText.fontMaterial = font.material;

@@ -179,7 +179,7 @@ namespace EvmeLor {
       var tier = CurrentTier;
       // Pulls the due time earlier by the tier's percentage of its full delay, e.g. tier 3: 12
       // minutes * 0.13 = 93.6 seconds sooner.
-      var lifted = _stats.NextCostumeAward.AddMilliseconds((double)((decimal)tier.rewardDelay.TotalMilliseconds * (tier.reductionPercentage * (decimal)(-1))));
+      var lifted = _stats.NextCostumeAward.AddMilliseconds((double)((decimal)tier.rewardDelay.TotalMilliseconds * (tier.reductionPercentage * -1)));
       UpdateTimer(lifted, tier.tier);
     }
 
@@ -205,7 +205,7 @@ namespace EvmeLor {
 
     private List<Tier> BuildTiers() {
 
-      var result = new List<Tier> {
+      return new List<Tier> {
         new Tier {
           // Tier 1 has zero delay, no reduction and no skip price.
           tier = 1
@@ -250,8 +250,6 @@ namespace EvmeLor {
           priceToPayOff = 5000
         }
       };
-
-      return result;
     }
   }
 

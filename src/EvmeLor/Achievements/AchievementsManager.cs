@@ -28,8 +28,8 @@ namespace EvmeLor.Achievements
 			Achievements = new List<Achievement>();
 
 			// load achievements from config
-			TextAsset ta = (TextAsset)Resources.Load("Data/Achievements", typeof(TextAsset));
-            var buffer = new MemoryStream(ta.bytes);
+			TextAsset textAsset = (TextAsset)Resources.Load("Data/Achievements", typeof(TextAsset));
+            var buffer = new MemoryStream(textAsset.bytes);
 
             using (var csv = new CsvReader(new StreamReader(buffer)))
             {
